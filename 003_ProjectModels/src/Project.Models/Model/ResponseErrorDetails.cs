@@ -1,0 +1,78 @@
+using Project.Models.Functions;
+using System.Runtime.Serialization;
+
+namespace Project.Models.Model
+{
+	[DataContract]
+	public class ResponseErrorDetails
+	{
+		private string name;
+		private string _setError;
+
+		[DataMember]
+		public int statusCode { get; set; }
+
+		[DataMember]
+		public string displayMsg { get; set; }
+
+		[DataMember]
+		public string errorMsg { get; set; }
+
+
+		[DataMember]
+		public string content
+		{
+			get
+			{
+				if(!string.IsNullOrEmpty(name))
+					return name.ToBase64();
+				else
+					return null;
+			}
+			set
+			{
+				content = value;
+			}
+		}
+
+		public string responseContent
+		{
+			get
+			{
+				return name;
+			}
+			set
+			{
+				name = value;
+			}
+		}
+
+
+		public string _errorMsg
+		{
+			get
+			{
+				return _setError;
+			}
+			set
+			{
+				_setError = value;
+				errorMsg = AppSettingsGet.ProductionMode ? "Internal Server Error" : value;
+			}
+		}
+
+		public ResponseErrorDetails ReturnResponse(string actualError = "")
+		{
+			if(actualError == "MissingUser")
+			{
+				actualError = "User details not found !";
+			}
+			else
+			{
+				actualError = AppSettingsGet.ProductionMode ? "Internal Server Error" : actualError;
+			}
+
+			return new ResponseErrorDetails() { statusCode = 550, displayMsg = "Something Went Wrong", _errorMsg = actualError };
+		}
+	}
+}

@@ -1,0 +1,20 @@
+namespace Project.Models.Model
+{
+	public class mastersShotNames
+	{
+		public enum masteres
+		{
+			client,
+			currency,
+			email,
+			invoice,
+			partner,
+			user,
+			inputFormat,
+			leaveType,
+			holiday
+
+		}
+
+	}
+}
