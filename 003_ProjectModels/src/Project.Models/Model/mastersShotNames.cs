@@ -12,7 +12,16 @@ namespace Project.Models.Model
 			user,
 			inputFormat,
 			leaveType,
-			holiday
+			holiday,
+			currencyMaster, CURSTP,
+			clientMaster, CLMD,
+			emailAccMaster, EMLACC, MSTEmailAccount,
+			invoiceMaster, INVTYP,
+			partnerMaster, PRTMD,
+			userMaster, USESTP, MSTUser, User,
+			formatMaster, FORMTYP, MSTInputFormats,
+			LEATYP,
+			holidayMaster, HOLDTY, MSTHoliday
 
 		}
 

@@ -27,7 +27,7 @@ namespace DorneDex.App_Start
         [HttpGet, Route("invoiceType/get")]
         public HttpResponseMessage GetInvoiceType(string trackingId)
         {
-            ResponseErrorDetails objResponseDetail = new DALGetMasters(_actualToke).DALGetMaster(mastersShotNames.masteres.INVTYP.ToString(), trackingId);
+            ResponseErrorDetails objResponseDetail = new DALGetMasters(_actualToke).DALGetMaster(mastersShotNames.masteres.invoiceMaster.ToString(), trackingId);
             return Request.CreateResponse(HttpStatusCode.OK, objResponseDetail);
         }
 
@@ -48,7 +48,7 @@ namespace DorneDex.App_Start
         [HttpGet, Route("emailAccount/get")]
         public HttpResponseMessage GetEmailAccount(string trackingId)
         {
-            ResponseErrorDetails objResponseDetail = new DALGetMasters(_actualToke).DALGetMaster(mastersShotNames.masteres.EMLACC.ToString(), trackingId);
+            ResponseErrorDetails objResponseDetail = new DALGetMasters(_actualToke).DALGetMaster(mastersShotNames.masteres.emailAccMaster.ToString(), trackingId);
             return Request.CreateResponse(HttpStatusCode.OK, objResponseDetail);
         }
 
@@ -69,7 +69,7 @@ namespace DorneDex.App_Start
         [HttpGet, Route("client/get")]
         public HttpResponseMessage GetClient(string trackingId)
         {
-            ResponseErrorDetails objResponseDetail = new DALGetMasters(_actualToke).DALGetMaster(mastersShotNames.masteres.CLMD.ToString(), trackingId);
+            ResponseErrorDetails objResponseDetail = new DALGetMasters(_actualToke).DALGetMaster(mastersShotNames.masteres.clientMaster.ToString(), trackingId);
             return Request.CreateResponse(HttpStatusCode.OK, objResponseDetail);
         }
         #endregion
@@ -88,7 +88,7 @@ namespace DorneDex.App_Start
         [HttpGet, Route("partner/get")]
         public HttpResponseMessage GetPartner(string trackingId)
         {
-            ResponseErrorDetails objResponseDetail = new DALGetMasters(_actualToke).DALGetMaster(mastersShotNames.masteres.PRTMD.ToString(), trackingId);
+            ResponseErrorDetails objResponseDetail = new DALGetMasters(_actualToke).DALGetMaster(mastersShotNames.masteres.partnerMaster.ToString(), trackingId);
             return Request.CreateResponse(HttpStatusCode.OK, objResponseDetail);
         }
         #endregion
@@ -107,7 +107,7 @@ namespace DorneDex.App_Start
         [HttpGet, Route("currency/get")]
         public HttpResponseMessage GetCurrency(string trackingId)
         {
-            ResponseErrorDetails objResponseDetail = new DALGetMasters(_actualToke).DALGetMaster(mastersShotNames.masteres.CURSTP.ToString(), trackingId);
+            ResponseErrorDetails objResponseDetail = new DALGetMasters(_actualToke).DALGetMaster(mastersShotNames.masteres.currencyMaster.ToString(), trackingId);
             return Request.CreateResponse(HttpStatusCode.OK, objResponseDetail);
         }
         #endregion
@@ -124,7 +124,7 @@ namespace DorneDex.App_Start
         [HttpGet, Route("user/get")]
         public HttpResponseMessage GetUsersList(string trackingId)
         {
-            ResponseErrorDetails objResponseDetail = new DALGetMasters(_actualToke).DALGetMaster(mastersShotNames.masteres.USESTP.ToString(), trackingId);
+            ResponseErrorDetails objResponseDetail = new DALGetMasters(_actualToke).DALGetMaster(mastersShotNames.masteres.userMaster.ToString(), trackingId);
             return Request.CreateResponse(HttpStatusCode.OK, objResponseDetail);
         }
         #endregion
@@ -132,7 +132,7 @@ namespace DorneDex.App_Start
         [HttpGet, Route("format/get")]
         public HttpResponseMessage GetInputFormat(string trackingId)
         {
-            ResponseErrorDetails objResponseDetail = new DALGetMasters(_actualToke).DALGetMaster(mastersShotNames.masteres.FORMTYP.ToString(), trackingId);
+            ResponseErrorDetails objResponseDetail = new DALGetMasters(_actualToke).DALGetMaster(mastersShotNames.masteres.formatMaster.ToString(), trackingId);
             return Request.CreateResponse(HttpStatusCode.OK, objResponseDetail);
         }
 
@@ -160,7 +160,7 @@ namespace DorneDex.App_Start
         [HttpGet, Route("leaveType/get")]
         public HttpResponseMessage GetLeaveType(string trackingId)
         {
-            ResponseErrorDetails objResponseDetail = new DALGetMasters(_actualToke).DALGetMaster(mastersShotNames.masteres.LEATYP.ToString(), trackingId);
+            ResponseErrorDetails objResponseDetail = new DALGetMasters(_actualToke).DALGetMaster(mastersShotNames.masteres.leaveType.ToString(), trackingId);
             return Request.CreateResponse(HttpStatusCode.OK, objResponseDetail);
         }
         #endregion
@@ -177,7 +177,7 @@ namespace DorneDex.App_Start
         [HttpGet, Route("holiday/get")]
         public HttpResponseMessage GetHoliday(string trackingId)
         {
-            ResponseErrorDetails objResponseDetail = new DALGetMasters(_actualToke).DALGetMaster(mastersShotNames.masteres.HOLDTY.ToString(), trackingId);
+            ResponseErrorDetails objResponseDetail = new DALGetMasters(_actualToke).DALGetMaster(mastersShotNames.masteres.holidayMaster.ToString(), trackingId);
             return Request.CreateResponse(HttpStatusCode.OK, objResponseDetail);
         }
         #endregion
