@@ -47,7 +47,7 @@ namespace DorneDex.App_Start
         {
 
             ResponseErrorDetails objResponseDetail =
-                  new DALTransactions(_actualToke).createELBasedInvoice(trackingId);
+                  new DALTransactions(null).createELBasedInvoice(trackingId);
             return Request.CreateResponse(HttpStatusCode.OK, objResponseDetail);
         }
 

@@ -164,6 +164,7 @@ namespace Project.Data.DAL
 
                 if (dtResult.Count > 0 && dtResult.FirstOrDefault().elID > 0 && el.isFileModified)
                 {
+                    el.elID = dtResult.FirstOrDefault().elID;
                     saveELDocuments(el);
 
                     DALSaveFilesToDisk saveFilesToDisk = new DALSaveFilesToDisk();
@@ -352,8 +353,8 @@ namespace Project.Data.DAL
                 { "loeDate", loeDate},
                 { "clientName",finalResult.clientName },
                 { "clientAddress",clientAddress.ToString() },
-                { "loeAggredFees",string.Format(indianCulture, "{0:#,#}", finalResult.totalFees) },
                 { "loeAggredFeesWords", agreedFeeWord },
+                { "loeAggredFees",string.Format(indianCulture, "{0:#,#}", finalResult.totalFees) },
                 { "installMentLi", elInstallMents.ToString() },
                 { "installMentCount", finalResult.elInstallmentsList.Count +" ("+finalResult.elInstallmentsList.Count.ConvertSingleNumberToWords()+")"}
             };
@@ -504,6 +505,7 @@ namespace Project.Data.DAL
             responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
 
             List<TranEngagementLetter> finalResult = DataReaderMapToList<TranEngagementLetter>(reader);
+            if (finalResult.Count == 0) return finalResult;
             DALSaveFilesToDisk saveFilesToDisk = new DALSaveFilesToDisk();
 
             string getPdfFile = saveFilesToDisk.GetPdfFilesData(finalResult.FirstOrDefault().elID);

@@ -491,6 +491,7 @@ namespace DorneDex.Controllers
         [NonAction]
         public void convertToPDF(string sourcePath)
         {
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("soffice", "-env:UserInstallation=file://" + Path.Combine(Path.GetTempPath(), "DorneDexSoffice") + " --headless --convert-to pdf --outdir \"" + Path.GetDirectoryName(sourcePath) + "\" \"" + sourcePath + "\"") { UseShellExecute = false }).WaitForExit();
         }
 
         #region Already Used code
