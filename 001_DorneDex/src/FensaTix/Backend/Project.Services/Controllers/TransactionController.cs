@@ -491,7 +491,7 @@ namespace DorneDex.Controllers
         [NonAction]
         public void convertToPDF(string sourcePath)
         {
-            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("soffice", "-env:UserInstallation=file://" + Path.Combine(Path.GetTempPath(), "DorneDexSoffice") + " --headless --convert-to pdf --outdir \"" + Path.GetDirectoryName(sourcePath) + "\" \"" + sourcePath + "\"") { UseShellExecute = false }).WaitForExit();
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("soffice", "-env:UserInstallation=file://" + System.IO.Path.Combine(System.IO.Path.GetTempPath(), "DorneDexSoffice") + " --headless --convert-to pdf --outdir \"" + System.IO.Path.GetDirectoryName(sourcePath) + "\" \"" + sourcePath + "\"") { UseShellExecute = false }).WaitForExit();
         }
 
         #region Already Used code
