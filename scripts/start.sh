@@ -7,7 +7,7 @@ RUN="$ROOT/.run"
 APP="$ROOT/001_DorneDex/src/DorneDex/DorneDex"
 PORT="${DORNEDEX_PORT:-8080}"
 FCGI="${DORNEDEX_FCGI_PORT:-9000}"
-mkdir -p "$RUN" "$RUN/mail"
+mkdir -p "$RUN" "$RUN/mail/tmp" "$RUN/mail/new" "$RUN/mail/cur"  # the Maildir aiosmtpd writes into
 "$ROOT/scripts/stop.sh" app >/dev/null 2>&1 || true
 
 if [ "$SKIP_BUILD" != "1" ]; then
@@ -31,6 +31,8 @@ if ! (echo >/dev/tcp/127.0.0.1/2525) 2>/dev/null; then
 fi
 
 mkdir -p "$APP/DownloadFiles"
+# the invitation mail goes to the local SMTP receiver (Web.config reads local.config over its appSettings)
+echo '<appSettings><add key="SmtpHost" value="127.0.0.1"/><add key="SmtpPort" value="2525"/><add key="SmtpSsl" value="false"/></appSettings>' >"$APP/local.config"
 nohup fastcgi-mono-server4 /applications=/:"$APP" /socket=tcp:127.0.0.1:"$FCGI" /logfile="$RUN/fastcgi.log" /loglevels=Standard >"$RUN/fastcgi.out" 2>&1 &
 echo $! >"$RUN/fastcgi.pid"
 wait_port "$FCGI" "fastcgi-mono-server4"

@@ -732,9 +732,9 @@ namespace Project.Data.DAL
                     try
                     {
                         MailMessage mail = new MailMessage();
-                        SmtpClient SmtpServer = new SmtpClient("smtp.gmail.com");
+                        SmtpClient SmtpServer = new SmtpClient(System.Configuration.ConfigurationManager.AppSettings["SmtpHost"]);
 
-                        mail.From = new MailAddress("leave.sender@company.example");
+                        mail.From = new MailAddress(System.Configuration.ConfigurationManager.AppSettings["SmtpSender"]);
                         mail.To.Add(row.emailId);
 
                         mail.Subject = "Login credentials for BRIRETOR Leave Module";
@@ -755,9 +755,9 @@ namespace Project.Data.DAL
                         testEmails.Append(mail.Body.ToString().Replace("Password&nbsp;&nbsp;: " + row.passwords + " <br>", "Password&nbsp;&nbsp;: ******** <br>") + "<br><br><br>");
                         mail.IsBodyHtml = true;
 
-                        SmtpServer.Port = 587;
-                        SmtpServer.Credentials = new System.Net.NetworkCredential("leave.sender@company.example", "SMTP_PASSWORD_PLACEHOLDER");
-                        SmtpServer.EnableSsl = true;
+                        SmtpServer.Port = Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["SmtpPort"]);
+                        SmtpServer.Credentials = new System.Net.NetworkCredential(System.Configuration.ConfigurationManager.AppSettings["SmtpSender"], System.Configuration.ConfigurationManager.AppSettings["SmtpPassword"]);
+                        SmtpServer.EnableSsl = Convert.ToBoolean(System.Configuration.ConfigurationManager.AppSettings["SmtpSsl"]);
 
                         SmtpServer.Send(mail);
                         System.Threading.Thread.Sleep(2000);
