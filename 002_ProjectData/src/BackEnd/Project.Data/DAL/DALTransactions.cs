@@ -505,6 +505,7 @@ namespace Project.Data.DAL
             responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
 
             List<TranEngagementLetter> finalResult = DataReaderMapToList<TranEngagementLetter>(reader);
+            reader.Close();
             if (finalResult.Count == 0) return finalResult;
             DALSaveFilesToDisk saveFilesToDisk = new DALSaveFilesToDisk();
 
