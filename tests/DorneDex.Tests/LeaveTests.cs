@@ -233,6 +233,7 @@ namespace DorneDex.Tests
                 Assert.Contains("EL", row.Cell(mon1.Day + 1).GetString());
                 Assert.Contains("MTL", row.Cell(mon1.Day + 5).GetString());
                 Assert.Contains("07:30", row.Cell(mon1.Day + 8).GetString());
+                Assert.Contains("ATTD", row.Cell(mon1.Day + 10).GetString());
             }
         }
     }

@@ -285,7 +285,7 @@ namespace Project.Data.DAL
             if (tranMeetings != null)
               currentCellRichText.AddNewLine().AddText(tranMeetings != null ? "MTL" : "");
 
-            if (currentCellRichText.Text == "00:00\r\n00:00\r\n00:00\r\n00:00" || esslTimesheetData.esslInOutMissing > Decimal.Zero)
+            if (currentCellRichText.Text == "00:00\r\n00:00\r\n00:00\r\n00:00".Replace("\r\n", Environment.NewLine) || esslTimesheetData.esslInOutMissing > Decimal.Zero)
             {
               currentCellRichText.ClearText();
               if (esslTimesheetData.esslInOutMissing > Decimal.Zero)
