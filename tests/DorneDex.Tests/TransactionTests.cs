@@ -40,7 +40,7 @@ namespace DorneDex.Tests
                 string currency = Api.Unique("C").ToUpper(), type = Api.Unique("trType");
                 Save("currency", new { names = currency, code = currency, symbol = "Rs" });
                 Save("invoiceType", new { names = type, typeFor = "EL" });
-                Save("user", new { fullName = user, username = user, emailId = user + "@user.example", passwords = "pw1", roleId = 2, loginActive = true, loginDetailsAdded = true, gender = "Male", teamType = "Audit Team" });
+                Save("user", new { fullName = user, username = user, emailId = user + "@user.example", passwords = "pw1", roleId = 2, loginActive = true, loginDetailsAdded = true, gender = "Male", teamType = "Audit Team", dobDate = "1990-01-01" });
                 clientId = Id("client", "names", client);
                 partnerId = Id("partner", "code", code);
                 currencyId = Id("currency", "code", currency);
