@@ -13,7 +13,7 @@ if ! $MYSQL -e "select 1" >/dev/null 2>&1; then
   mariadbd --no-defaults --datadir="$RUN/mysql" --user="$(id -un)" --bind-address=127.0.0.1 --port=13306 \
     --socket="$RUN/mysql.sock" --pid-file="$RUN/mysql.pid" --log-error="$RUN/mysql.err" \
     --character-set-server=utf8mb4 --collation-server=utf8mb4_general_ci --log-bin-trust-function-creators=1 \
-    --sql-mode=NO_ENGINE_SUBSTITUTION --lower-case-table-names=1 >/dev/null 2>&1 &
+    --sql-mode=NO_ENGINE_SUBSTITUTION --lower-case-table-names=1 --max-connections=1000 >/dev/null 2>&1 &
   for i in $(seq 1 60); do $MYSQL -e "select 1" >/dev/null 2>&1 && break; sleep 1; done
 fi
 if [ "$RELOAD" = "1" ]; then $MYSQL -e "drop database if exists DorneDex"; fi

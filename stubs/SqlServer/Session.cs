@@ -99,7 +99,7 @@ sealed class Session(TcpClient tcp, string mysqlConnectionString)
         string database = Field(68);
         bool extension = (data[27] & 0x10) != 0;
 
-        var b = new MySqlConnectionStringBuilder(mysqlConnectionString) { AllowUserVariables = true, ConvertZeroDateTime = true };
+        var b = new MySqlConnectionStringBuilder(mysqlConnectionString) { AllowUserVariables = true, ConvertZeroDateTime = true, Pooling = false };
         if (database.Length > 0) b.Database = database;
         connString = b.ConnectionString;
         try
