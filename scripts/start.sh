@@ -25,7 +25,9 @@ if ! (echo >/dev/tcp/127.0.0.1/14330) 2>/dev/null; then
 fi
 
 if ! (echo >/dev/tcp/127.0.0.1/2525) 2>/dev/null; then
-  nohup /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:2525 -c aiosmtpd.handlers.Mailbox "$RUN/mail" >"$RUN/smtp.log" 2>&1 &
+  # lines of any length, as the mail servers the mail jobs were written for take (their HTML bodies are one line)
+  nohup /usr/bin/python3 -c 'import sys, aiosmtpd.smtp, aiosmtpd.main; aiosmtpd.smtp.SMTP.line_length_limit = 1 << 20; aiosmtpd.main.main(sys.argv[1:])' \
+    -n -l 127.0.0.1:2525 -c aiosmtpd.handlers.Mailbox "$RUN/mail" >"$RUN/smtp.log" 2>&1 &
   echo $! >"$RUN/smtp.pid"
   wait_port 2525 "SMTP receiver"
 fi
