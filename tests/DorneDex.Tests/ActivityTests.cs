@@ -122,10 +122,17 @@ namespace DorneDex.Tests
             }
         }
 
+        /// <summary>
+        /// Not while another run is under way; then to the client and the CC members with the letter's files, and not again
+        /// </summary>
         [Fact]
         public void ReminderMailCarriesTheLetterFilesToClientAndCcOnce()
         {
             Letters l = letters.Value;
+            Sql("INSERT INTO tranEmailActivity (tranType, startDateTime) VALUES ('ELInstallmentEmail', NOW())");
+            new DALEmailActivity().SendEmailDailyForEL();
+            Assert.Empty(Mails("Subject: " + l.text1 + " "));
+            Sql("UPDATE tranEmailActivity SET endDateTime = NOW() WHERE endDateTime IS NULL");
             new DALEmailActivity().SendEmailDailyForEL();
             string mail = Mails("Subject: " + l.text1 + " Engagement Installment Reminder").Single();
             string to = mail.Split('\n').Single(x => x.StartsWith("X-RcptTo:"));
