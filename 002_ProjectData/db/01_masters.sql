@@ -285,7 +285,7 @@ BEGIN
   SET statusCode = 200;
 END $$
 
--- masters are marked deleted; a leave application or a meeting (tables of 02_leave.sql) is removed
+-- a master, a leave application or a meeting (tables of 02_leave.sql) is marked deleted
 DROP PROCEDURE IF EXISTS usp_deleteMasters $$
 CREATE PROCEDURE usp_deleteMasters(IN id BIGINT, IN marterName VARCHAR(100), IN deletedBy BIGINT,
   OUT statusCode INT, OUT errorMsg LONGTEXT, OUT displayMsg LONGTEXT)
@@ -300,12 +300,11 @@ BEGIN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'Unknown master';
   END IF;
   SET @delId = id, @delBy = deletedBy;
-  SET @sqlDelete = CASE k
-    WHEN 'leaveApplication' THEN 'DELETE FROM tranLeaveApplication WHERE applicationId = ?'
-    WHEN 'meetingsList' THEN 'DELETE FROM tranMeetings WHERE id = ?'
-    ELSE CONCAT('UPDATE ', tbl, ' SET isDeleted = 1, deletedBy = ?, deletedDateTime = NOW() WHERE ', IF(k = 'user', 'userId', 'id'), ' = ?') END;
+  SET @sqlDelete = CONCAT('UPDATE ', tbl, ' SET isDeleted = 1, ',
+    IF(k IN ('leaveApplication', 'meetingsList'), 'modifiedBy = ?, modifiedDateTime', 'deletedBy = ?, deletedDateTime'), ' = NOW() WHERE ',
+    CASE k WHEN 'user' THEN 'userId' WHEN 'leaveApplication' THEN 'applicationId' ELSE 'id' END, ' = ?');
   PREPARE stmt FROM @sqlDelete;
-  IF k IN ('leaveApplication', 'meetingsList') THEN EXECUTE stmt USING @delId; ELSE EXECUTE stmt USING @delBy, @delId; END IF;
+  EXECUTE stmt USING @delBy, @delId;
   DEALLOCATE PREPARE stmt;
   SET statusCode = 200, displayMsg = 'Deleted Successfully';
 END $$
