@@ -257,6 +257,19 @@ RETURN CASE
   WHEN m IN ('holiday', 'holidayMaster', 'HOLDTY', 'MSTHoliday') THEN 'holiday'
   ELSE m END $$
 
+-- a caller's "where ..."/"order by ..." snippet (T-SQL) as a MariaDB clause
+DROP FUNCTION IF EXISTS fn_sqlClause $$
+CREATE FUNCTION fn_sqlClause(s LONGTEXT, kw VARCHAR(20)) RETURNS LONGTEXT DETERMINISTIC
+BEGIN
+  SET s = TRIM(IFNULL(s, ''));
+  SET s = REPLACE(REPLACE(REPLACE(REPLACE(REPLACE(REPLACE(REPLACE(s, 'datepart(mm,', 'MONTH('), 'datepart(month,', 'MONTH('),
+          'datepart(year,', 'YEAR('), 'datepart(yy,', 'YEAR('), 'ISNULL(', 'IFNULL('), 'getdate()', 'NOW()'),
+          'datepart(dd,', 'DAY(');
+  IF s = '' OR s LIKE CONCAT(kw, ' %') THEN RETURN s; END IF;
+  IF s LIKE 'and %' THEN RETURN CONCAT('where 1=1 ', s); END IF;
+  RETURN CONCAT(kw, ' ', s);
+END $$
+
 -- rows of one master with the caller's whereClause ("where ..." T-SQL) and orderBy ("col asc"); deleted rows only with loadAllData
 DROP PROCEDURE IF EXISTS usp_getMasters $$
 CREATE PROCEDURE usp_getMasters(IN marterName VARCHAR(100), IN orderBy LONGTEXT, IN whereClause LONGTEXT, IN loadAllData TINYINT(1),
@@ -264,8 +277,8 @@ CREATE PROCEDURE usp_getMasters(IN marterName VARCHAR(100), IN orderBy LONGTEXT,
 BEGIN
   DECLARE k VARCHAR(20) DEFAULT fn_masterKey(marterName);
   DECLARE src TEXT;
-  DECLARE w LONGTEXT DEFAULT TRIM(IFNULL(whereClause, ''));
-  DECLARE o LONGTEXT DEFAULT TRIM(IFNULL(orderBy, ''));
+  DECLARE w LONGTEXT DEFAULT fn_sqlClause(whereClause, 'where');
+  DECLARE o LONGTEXT DEFAULT fn_sqlClause(orderBy, 'order by');
   SET src = CASE k
     WHEN 'invoice' THEN 'MSTInvoiceTypes' WHEN 'email' THEN 'MSTEmailAccounts' WHEN 'client' THEN 'MSTClient'
     WHEN 'partner' THEN 'MSTPartners' WHEN 'currency' THEN 'MSTCurrency' WHEN 'format' THEN 'MSTInputFormat'
@@ -274,10 +287,7 @@ BEGIN
   IF src IS NULL THEN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'Unknown master';
   END IF;
-  SET w = REPLACE(REPLACE(REPLACE(REPLACE(w, 'datepart(mm,', 'month('), 'datepart(month,', 'month('), 'datepart(year,', 'year('), 'datepart(dd,', 'day(');
-  IF w <> '' AND w NOT LIKE 'where%' THEN SET w = CONCAT('WHERE ', w); END IF;
   IF NOT IFNULL(loadAllData, 0) THEN SET w = IF(w = '', 'WHERE isDeleted = 0', CONCAT('WHERE isDeleted = 0 AND (', SUBSTRING(w, 6), ')')); END IF;
-  IF o <> '' AND o NOT LIKE 'order by%' THEN SET o = CONCAT('ORDER BY ', o); END IF;
   SET @sqlGetMasters = CONCAT('SELECT t.*, COUNT(*) OVER () AS RecordCount FROM ', src, ' t ', w, ' ', o);
   PREPARE stmt FROM @sqlGetMasters;
   EXECUTE stmt;

@@ -42,23 +42,6 @@ CREATE TABLE IF NOT EXISTS TranInvoiceInstallments (
 
 DELIMITER $$
 
--- the financial year (April to March) of a date: 2024-25
-DROP FUNCTION IF EXISTS fn_tranFinYear $$
-CREATE FUNCTION fn_tranFinYear(d DATETIME) RETURNS CHAR(7) DETERMINISTIC
-RETURN CONCAT(YEAR(d) - (MONTH(d) < 4), '-', LPAD(MOD(YEAR(d) - (MONTH(d) < 4) + 1, 100), 2, '0')) $$
-
--- a caller's "where ..."/"order by ..." snippet (T-SQL) as a MariaDB clause
-DROP FUNCTION IF EXISTS fn_tranClause $$
-CREATE FUNCTION fn_tranClause(s LONGTEXT, kw VARCHAR(20)) RETURNS LONGTEXT DETERMINISTIC
-BEGIN
-  SET s = TRIM(IFNULL(s, ''));
-  SET s = REPLACE(REPLACE(REPLACE(REPLACE(REPLACE(REPLACE(s, 'datepart(mm,', 'MONTH('), 'datepart(month,', 'MONTH('),
-          'datepart(year,', 'YEAR('), 'datepart(yy,', 'YEAR('), 'ISNULL(', 'IFNULL('), 'getdate()', 'NOW()');
-  IF s = '' OR s LIKE CONCAT(kw, ' %') THEN RETURN s; END IF;
-  IF s LIKE 'and %' THEN RETURN CONCAT('where 1=1 ', s); END IF;
-  RETURN CONCAT(kw, ' ', s);
-END $$
-
 -- letters with their client, partner, currency, pattern, team and files' presence
 DROP VIEW IF EXISTS vw_TranEngagementLetter $$
 CREATE VIEW vw_TranEngagementLetter AS
@@ -116,7 +99,7 @@ CREATE PROCEDURE usp_saveEL(IN elID BIGINT, IN elDate DATETIME, IN clientID INT,
   IN clientAddress LONGTEXT, IN createdBy BIGINT, OUT statusCode INT, OUT errorMsg LONGTEXT, OUT displayMsg LONGTEXT)
 BEGIN
   DECLARE v_id BIGINT DEFAULT IFNULL(elID, 0);
-  DECLARE v_fy CHAR(7) DEFAULT fn_tranFinYear(IFNULL(elDate, NOW()));
+  DECLARE v_fy CHAR(7) DEFAULT fn_finYear(IFNULL(elDate, NOW()));
   DECLARE v_n BIGINT;
   IF v_id = 0 THEN
     SELECT IFNULL(MAX(e.elautoID), 0) + 1 INTO v_n FROM TranEngagementLetter e WHERE e.finYear = v_fy;
@@ -174,7 +157,7 @@ CREATE PROCEDURE usp_getELListnew(IN orderBy LONGTEXT, IN whereClause LONGTEXT, 
   OUT statusCode INT, OUT errorMsg LONGTEXT, OUT displayMsg LONGTEXT)
 BEGIN
   SET @tranSql = CONCAT('SELECT v.*, COUNT(*) OVER () AS RecordCount FROM vw_TranEngagementLetter v ',
-    fn_tranClause(whereClause, 'where'), ' ', IFNULL(NULLIF(fn_tranClause(orderBy, 'order by'), ''), 'order by elID desc'));
+    fn_sqlClause(whereClause, 'where'), ' ', IFNULL(NULLIF(fn_sqlClause(orderBy, 'order by'), ''), 'order by elID desc'));
   PREPARE stmt FROM @tranSql; EXECUTE stmt; DEALLOCATE PREPARE stmt;
   SET statusCode = 200;
 END $$
@@ -219,7 +202,7 @@ CREATE PROCEDURE usp_saveInvoiceNew(IN invoiceID BIGINT, IN elID BIGINT, IN elIn
   OUT statusCode INT, OUT errorMsg LONGTEXT, OUT displayMsg LONGTEXT)
 BEGIN
   DECLARE v_id BIGINT DEFAULT IFNULL(invoiceID, 0);
-  DECLARE v_fy CHAR(7) DEFAULT fn_tranFinYear(IFNULL(invoiceDate, NOW()));
+  DECLARE v_fy CHAR(7) DEFAULT fn_finYear(IFNULL(invoiceDate, NOW()));
   DECLARE v_n BIGINT;
   IF v_id = 0 THEN
     SELECT IFNULL(MAX(i.invoiceAutoID), 0) + 1 INTO v_n FROM TranInvoice i WHERE i.finYear = v_fy;
@@ -269,7 +252,7 @@ CREATE PROCEDURE usp_getInvoiceListnew(IN orderBy LONGTEXT, IN whereClause LONGT
   OUT statusCode INT, OUT errorMsg LONGTEXT, OUT displayMsg LONGTEXT)
 BEGIN
   SET @tranSql = CONCAT('SELECT v.*, COUNT(*) OVER () AS RecordCount FROM vw_TranInvoice v ',
-    fn_tranClause(whereClause, 'where'), ' ', IFNULL(NULLIF(fn_tranClause(orderBy, 'order by'), ''), 'order by invoiceID desc'));
+    fn_sqlClause(whereClause, 'where'), ' ', IFNULL(NULLIF(fn_sqlClause(orderBy, 'order by'), ''), 'order by invoiceID desc'));
   PREPARE stmt FROM @tranSql; EXECUTE stmt; DEALLOCATE PREPARE stmt;
   SET statusCode = 200;
 END $$
