@@ -24,22 +24,7 @@ namespace Project.Models.Functions
         /// </summary>
         public static string NumberToWords(this int number)
         {
-            if (number == 0)
-                return "Zero ";
-            if (number < 0)
-                return "Minus " + NumberToWords(-number);
-            string words = "";
-            long[] scales = { 1000000000, 1000000, 1000, 100 };
-            string[] names = { "Billion", "Million", "Thousand", "Hundred" };
-            for (int i = 0; i < scales.Length; i++)
-            {
-                if (number / scales[i] > 0)
-                {
-                    words += NumberToWords((int)(number / scales[i])) + names[i] + " ";
-                    number = (int)(number % scales[i]);
-                }
-            }
-            return words + BelowHundred(number);
+            return ToWords(number, new long[] { 1000000000, 1000000, 1000, 100 }, new[] { "Billion", "Million", "Thousand", "Hundred" });
         }
 
         /// <summary>
@@ -47,22 +32,7 @@ namespace Project.Models.Functions
         /// </summary>
         public static string ConvertNumbertoWords(long number)
         {
-            if (number == 0)
-                return "Zero ";
-            if (number < 0)
-                return "Minus " + ConvertNumbertoWords(-number);
-            string words = "";
-            long[] scales = { 10000000, 100000, 1000, 100 };
-            string[] names = { "Crore", "Lakh", "Thousand", "Hundred" };
-            for (int i = 0; i < scales.Length; i++)
-            {
-                if (number / scales[i] > 0)
-                {
-                    words += ConvertNumbertoWords(number / scales[i]) + names[i] + " ";
-                    number %= scales[i];
-                }
-            }
-            return words + BelowHundred((int)number);
+            return ToWords(number, new long[] { 10000000, 100000, 1000, 100 }, new[] { "Crore", "Lakh", "Thousand", "Hundred" });
         }
 
         /// <summary>
@@ -76,6 +46,24 @@ namespace Project.Models.Functions
         public static string RemoveSpecialCharacters(this string str)
         {
             return Regex.Replace(str ?? "", "[^a-zA-Z0-9_. ]+", "");
+        }
+
+        private static string ToWords(long number, long[] scales, string[] names)
+        {
+            if (number == 0)
+                return "Zero ";
+            if (number < 0)
+                return "Minus " + ToWords(-number, scales, names);
+            string words = "";
+            for (int i = 0; i < scales.Length; i++)
+            {
+                if (number / scales[i] > 0)
+                {
+                    words += ToWords(number / scales[i], scales, names) + names[i] + " ";
+                    number %= scales[i];
+                }
+            }
+            return words + BelowHundred((int)number);
         }
 
         private static string BelowHundred(int number)
