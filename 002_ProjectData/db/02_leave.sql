@@ -115,9 +115,13 @@ DROP PROCEDURE IF EXISTS usp_updateLeaveApplicationStatus $$
 CREATE PROCEDURE usp_updateLeaveApplicationStatus(IN leaveapplicationId INT, IN status VARCHAR(30), IN userId BIGINT, IN createdBy BIGINT,
   OUT statusCode INT, OUT errorMsg LONGTEXT, OUT displayMsg LONGTEXT)
 BEGIN
-  UPDATE tranLeaveApplication a SET a.applicationStatus = status, a.approverId = createdBy, a.modifiedBy = createdBy, a.modifiedDateTime = NOW()
-   WHERE a.applicationId = leaveapplicationId;
-  SET statusCode = 200, displayMsg = 'Updated Successfully';
+  IF NOT EXISTS (SELECT 1 FROM tranLeaveApplication a WHERE a.applicationId = leaveapplicationId AND a.isDeleted = 0) THEN
+    SET statusCode = 404, errorMsg = 'no such application', displayMsg = 'Leave application not found';
+  ELSE
+    UPDATE tranLeaveApplication a SET a.applicationStatus = status, a.approverId = createdBy, a.modifiedBy = createdBy, a.modifiedDateTime = NOW()
+     WHERE a.applicationId = leaveapplicationId;
+    SET statusCode = 200, displayMsg = 'Updated Successfully';
+  END IF;
 END $$
 
 -- applications of the month shown on the muster (all but rejected or cancelled ones)

@@ -185,7 +185,7 @@ namespace Project.Data.DAL
           sheetCell.SetValue<string>(Convert.ToString(currentDate.ToString("d-ddd")));
           if (currentDate.DayOfWeek == DayOfWeek.Sunday || currentDate.DayOfWeek == DayOfWeek.Saturday && currentDate.Day != personInTime.Day)
             sheetCell.Style.Fill.BackgroundColor = XLColor.Yellow;
-          if (holidayList.Where<MSTHoliday>((Func<MSTHoliday, bool>)(x => x.holidayDate.ToShortDateString() == currentDate.ToShortDateString() && x.holidayType != "Working Saturday")).FirstOrDefault<MSTHoliday>() != null)
+          if (holidayList.Where<MSTHoliday>((Func<MSTHoliday, bool>)(x => x.holidayDate.ToShortDateString() == currentDate.ToShortDateString() && x.holidayType != "Working Saturday" && x.holidayType != "Optional Holiday")).FirstOrDefault<MSTHoliday>() != null)
           {
             sheetCell.Style.Fill.BackgroundColor = XLColor.LightGreen;
             sheetCell.SetValue<string>(Convert.ToString((object)sheetCell.Value) + "*");

@@ -7,6 +7,8 @@ using System.ComponentModel;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
 
 
 
@@ -45,8 +47,7 @@ namespace Project.Data.DAL
             try
             {
 
-                CnnString =   getSQLConnect( cnnstring);
-                cnn.ConnectionString = CnnString;
+                cnn.ConnectionString = getSQLConnect(cnnstring);
                 cnn.Open();
             }
             catch (Exception ex)
@@ -147,6 +148,24 @@ namespace Project.Data.DAL
 
 
 
+
+        private static readonly HashSet<string> clauseWords = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+            { "where", "order", "by", "and", "or", "not", "between", "like", "in", "is", "null", "asc", "desc", "datepart", "isnull", "getdate", "mm", "dd", "yy", "month", "year" };
+
+        /// <summary>
+        /// A caller's whereClause or orderBy as it is, when it holds only columns of T, the words above, numbers,
+        /// quoted values (no backslash) and comparisons; anything else (another table, a statement, a comment) is refused
+        /// </summary>
+        internal string SafeClause<T>(string clause)
+        {
+            foreach (Match token in Regex.Matches(clause ?? "", @"'[^'\\]*'|([A-Za-z_]\w*)|\d+(\.\d+)?|<>|!=|<=|>=|[=<>(),]|(\S)"))
+            {
+                if (token.Groups[3].Success || (token.Groups[1].Success && !clauseWords.Contains(token.Value)
+                    && typeof(T).GetProperty(token.Value, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase) == null))
+                    throw new Exception("Invalid filter: " + token.Value);
+            }
+            return clause;
+        }
 
         internal ResponseErrorDetails SetOutPutVariables(SqlParameter[] objSqlParameter, ResponseErrorDetails responseErrorDetails)
         {

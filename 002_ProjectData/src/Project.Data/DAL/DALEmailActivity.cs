@@ -84,6 +84,7 @@ namespace Project.Data.DAL
                 };
                 SqlDataReader objReader = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_getEmailList", objParams);
                 returnList = DataReaderMapToList<T>(objReader);
+                objReader.Close();
             }
             catch (Exception ex)
             {
@@ -303,7 +304,9 @@ namespace Project.Data.DAL
                    new SqlParameter("@error",error)
                 };
                 SqlDataReader objReader = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_saveCronJobActivityTime", objParams);
-                return DataReaderMapToList<MSTInvoiceType>(objReader).FirstOrDefault().id;
+                List<MSTInvoiceType> list = DataReaderMapToList<MSTInvoiceType>(objReader);
+                objReader.Close();
+                return list.FirstOrDefault().id;
             }
             catch (Exception ex)
             {
@@ -324,7 +327,9 @@ namespace Project.Data.DAL
                 + "group by logDate,userid,EmployeeName";
             SqlDataReader objReader = SqlHelper.ExecuteReader(GetConectionString("conESSL"), CommandType.Text,finalQuey);
 
-            return DataReaderMapToList<ESSLDataImport>(objReader);
+            List<ESSLDataImport> list = DataReaderMapToList<ESSLDataImport>(objReader);
+            objReader.Close();
+            return list;
         }
 
         private void insertEsslDataToDB(List<ESSLDataImport> list)
@@ -640,6 +645,7 @@ namespace Project.Data.DAL
             SqlDataReader objReader = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_updateEsslDeduction", objParams);
 
             var esslParsedTimesheetData = DataReaderMapToList<tranEsslTimesheetData>(objReader);
+            objReader.Close();
             
             return final.Count();
         }
@@ -653,6 +659,7 @@ namespace Project.Data.DAL
 
                 SqlDataReader objReader = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_getPaymentPendingInvoice");
                 List<TranInvoice> invoiceList = DataReaderMapToList<TranInvoice>(objReader);
+                objReader.Close();
                 if (invoiceList.Count() > 0)
                 {
                     string htmlTable = "<table cellspacing=0 cellpadding=8 border=1>"

@@ -88,9 +88,9 @@ namespace Project.Data.DAL
                     loadAllData = Convert.ToBoolean(dynamic.loadAllData);
 
                 string whereClause = "";
-                whereClause = Convert.ToString(dynamic.whereClause);
+                whereClause = SafeClause<TType>(Convert.ToString(dynamic.whereClause));
                 SqlParameter[] parameters = { new SqlParameter("@marterName", masterName),
-                                              new SqlParameter("@orderBy", Convert.ToString(dynamic.orderBy)),
+                                              new SqlParameter("@orderBy", SafeClause<TType>(Convert.ToString(dynamic.orderBy))),
                                               new SqlParameter("@whereClause", string.IsNullOrEmpty(whereClause)?"":whereClause),
                                               new SqlParameter("@loadAllData", loadAllData),
                                               new SqlParameter("@statusCode", responseErrorDetails.statusCode){Direction=ParameterDirection.Output,Size=50},
@@ -99,8 +99,9 @@ namespace Project.Data.DAL
                                              };
                 var dataReader = SqlHelper.ExecuteReader(GetConectionString(""), CommandType.StoredProcedure,
                      "usp_getMasters", parameters);
-                responseErrorDetails = new DALCommon().SetOutPutVariables(parameters, responseErrorDetails);
                 responseList = DataReaderMapToList<TType>(dataReader);
+                dataReader.Close();
+                responseErrorDetails = new DALCommon().SetOutPutVariables(parameters, responseErrorDetails);
 
             }
             catch (Exception ex)
@@ -177,10 +178,10 @@ namespace Project.Data.DAL
                                              };
                 var dataReader = SqlHelper.ExecuteReader(GetConectionString(""), CommandType.StoredProcedure,
                      "usp_delete" + procName, parameters);
+                dataReader.Close();
                 responseErrorDetails = new DALCommon().SetOutPutVariables(parameters, responseErrorDetails);
 
                 responseErrorDetails.responseContent = JsonConvert.SerializeObject(new { responseContentt = true });
-                dataReader.Close();
 
             }
             catch (Exception ex)
@@ -201,9 +202,10 @@ namespace Project.Data.DAL
                                              };
                 var dataReader = SqlHelper.ExecuteReader(GetConectionString(""), CommandType.StoredProcedure,
                      "usp_get" + trackingId, parameters);
-                responseErrorDetails = new DALCommon().SetOutPutVariables(parameters, responseErrorDetails);
 
                 List<MSTPartner> _masterResponse = DataReaderMapToList<MSTPartner>(dataReader);
+                dataReader.Close();
+                responseErrorDetails = new DALCommon().SetOutPutVariables(parameters, responseErrorDetails);
 
                 responseErrorDetails.responseContent = JsonConvert.SerializeObject(_masterResponse);
             }

@@ -35,8 +35,9 @@ namespace Project.Data.DAL
                        new SqlParameter("@displayMsg",responseErrorDetails.displayMsg){Direction=ParameterDirection.Output,Size=int.MaxValue}
                     };
                 SqlDataReader dr = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_importTimesheetData", sqlParam);
-                responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParam, responseErrorDetails);
                 List<MSTInvoiceType> lstErrors = DataReaderMapToList<MSTInvoiceType>(dr);
+                dr.Close();
+                responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParam, responseErrorDetails);
                 responseErrorDetails.displayMsg = lstErrors.Count > 0 && lstErrors.FirstOrDefault().id > 0 ? _saveSuccess : _saveSuccess;
                 responseErrorDetails.responseContent = JsonConvert.SerializeObject(new { EmailSend = false });
 
@@ -72,8 +73,9 @@ namespace Project.Data.DAL
                        new SqlParameter("@displayMsg",responseErrorDetails.displayMsg){Direction=ParameterDirection.Output,Size=int.MaxValue}
                     };
                 SqlDataReader dr = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_saveManualAdjustAttendance", sqlParam);
-                responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParam, responseErrorDetails);
                 List<tranEsslTimesheetData> data = DataReaderMapToList<tranEsslTimesheetData>(dr);
+                dr.Close();
+                responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParam, responseErrorDetails);
                 responseErrorDetails.displayMsg = data.Count > 0 && data.FirstOrDefault().esslId > 0 ? _saveSuccess : _saveSuccess;
                 responseErrorDetails.responseContent = JsonConvert.SerializeObject(new { EmailSend = false });
             }
@@ -98,8 +100,9 @@ namespace Project.Data.DAL
                        new SqlParameter("@displayMsg",responseErrorDetails.displayMsg){Direction=ParameterDirection.Output,Size=int.MaxValue}
                     };
                 SqlDataReader dr = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_getManualAdjustAttendance", sqlParam);
-                responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParam, responseErrorDetails);
                 List<tranEsslTimesheetData> lstErrors = DataReaderMapToList<tranEsslTimesheetData>(dr);
+                dr.Close();
+                responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParam, responseErrorDetails);
                 tranEsslTimesheetData loginUserDetails = lstErrors.Count() == 1 ? lstErrors.FirstOrDefault() : new tranEsslTimesheetData();
                 responseErrorDetails.responseContent = JsonConvert.SerializeObject(loginUserDetails);
             }
@@ -125,8 +128,9 @@ namespace Project.Data.DAL
                        new SqlParameter("@displayMsg",responseErrorDetails.displayMsg){Direction=ParameterDirection.Output,Size=int.MaxValue}
                     };
                 SqlDataReader dr = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_getManualAdjustAttendanceList", sqlParam);
-                responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParam, responseErrorDetails);
                 List < tranEsslTimesheetData > lstErrors = DataReaderMapToList<tranEsslTimesheetData>(dr);
+                dr.Close();
+                responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParam, responseErrorDetails);
                 responseErrorDetails.responseContent = JsonConvert.SerializeObject(lstErrors);
             }
             catch (Exception ex)
@@ -204,8 +208,9 @@ namespace Project.Data.DAL
                        new SqlParameter("@displayMsg",responseErrorDetails.displayMsg){Direction=ParameterDirection.Output,Size=int.MaxValue}
                     };
             SqlDataReader dr = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_updateTimesheetDeduction", sqlParam);
-            responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParam, responseErrorDetails);
             List<tranEsslTimesheetData> lstErrors = DataReaderMapToList<tranEsslTimesheetData>(dr);
+            dr.Close();
+            responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParam, responseErrorDetails);
         }
     }
 }

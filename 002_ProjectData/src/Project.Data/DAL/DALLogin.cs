@@ -41,8 +41,9 @@ namespace Project.Data.DAL
                        new SqlParameter("@displayMsg",responseErrorDetails.displayMsg){Direction=ParameterDirection.Output,Size=int.MaxValue}
                     };
                 SqlDataReader dr = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_LoginStatus", sqlParam);
-                responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParam, responseErrorDetails);
                 List<tokenDetails> lstErrors = DataReaderMapToList<tokenDetails>(dr);
+                dr.Close();
+                responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParam, responseErrorDetails);
                 if (lstErrors.Count() == 0)
                 {
                     lstErrors.Add(new tokenDetails());
@@ -91,8 +92,9 @@ namespace Project.Data.DAL
                        new SqlParameter("@displayMsg",responseErrorDetails.displayMsg){Direction=ParameterDirection.Output,Size=int.MaxValue}
                     };
                 SqlDataReader dr = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_updateUserPassword", sqlParam);
-                responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParam, responseErrorDetails);
                 List<tokenDetails> loginUserDetails = DataReaderMapToList<tokenDetails>(dr);
+                dr.Close();
+                responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParam, responseErrorDetails);
             }
             catch (Exception ex)
             {
@@ -114,7 +116,6 @@ namespace Project.Data.DAL
                        new SqlParameter("@displayMsg",responseErrorDetails.displayMsg){Direction=ParameterDirection.Output,Size=int.MaxValue}
                     };
                 SqlDataReader dr = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_getUserRights", sqlParam);
-                responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParam, responseErrorDetails);
                 List<LoggedInUserDetails> publicControlList = DataReaderMapToList<LoggedInUserDetails>(dr);
 
                 if (dr.NextResult() && publicControlList.Count() > 0)
@@ -122,6 +123,8 @@ namespace Project.Data.DAL
                     List<MenuList> publicControlType = DataReaderMapToList<MenuList>(dr);
                     publicControlList[0].menuDetails = publicControlType;
                 }
+                dr.Close();
+                responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParam, responseErrorDetails);
 
                 if (publicControlList.Count() == 0)
                 {
@@ -152,8 +155,9 @@ namespace Project.Data.DAL
                        new SqlParameter("@displayMsg",responseErrorDetails.displayMsg){Direction=ParameterDirection.Output,Size=int.MaxValue}
                     };
                 SqlDataReader dr = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_getEditUserDetails", sqlParam);
-                responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParam, responseErrorDetails);
                 List<User> name = DataReaderMapToList<User>(dr);
+                dr.Close();
+                responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParam, responseErrorDetails);
                 if(name.Count() == 0)
                 {
                     throw new Exception("MissingUser");
@@ -177,8 +181,9 @@ namespace Project.Data.DAL
                        new SqlParameter("@userid",_tokenData.userId)
                     };
                 SqlDataReader dr = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_getUserLoginHistory", sqlParam);
-                responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParam, responseErrorDetails);
                 List<User> loginHistory = DataReaderMapToList<User>(dr);
+                dr.Close();
+                responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParam, responseErrorDetails);
                 responseErrorDetails.responseContent = JsonConvert.SerializeObject(loginHistory.Select(x => new
                 { loginDate = x.loginDate, ipAddress = x.ipAddress }));
             }

@@ -40,8 +40,9 @@ namespace Project.Data.DAL
                 };
 
                 var rdr = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_saveInvoiceTypes", sqlParameters);
-                responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParameters,responseErrorDetails);
                 List<MSTInvoiceType> Logdetails = DataReaderMapToList<MSTInvoiceType>(rdr);
+                rdr.Close();
+                responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParameters,responseErrorDetails);
             
                 responseErrorDetails.displayMsg = Logdetails.Count > 0 && Logdetails.FirstOrDefault().id > 0 ? _saveSuccess :_saveSuccess;
                 responseErrorDetails.responseContent = Newtonsoft.Json.JsonConvert.SerializeObject(new { status = false });
@@ -87,8 +88,9 @@ namespace Project.Data.DAL
                 };
 
                 var rdr = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_saveEmailAccount", sqlParameters);
-                responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParameters, responseErrorDetails);
                 List<MSTInvoiceType> Logdetails = DataReaderMapToList<MSTInvoiceType>(rdr);
+                rdr.Close();
+                responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParameters, responseErrorDetails);
                 responseErrorDetails.displayMsg = Logdetails.Count > 0 && Logdetails.FirstOrDefault().id > 0 ? _saveSuccess : _saveSuccess;
                 responseErrorDetails.responseContent = Newtonsoft.Json.JsonConvert.SerializeObject(new { status = false });
             }
@@ -148,9 +150,10 @@ namespace Project.Data.DAL
 
                 };
                 var rdr = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_saveUser", sqlParameters);
-                responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParameters, responseErrorDetails);
 
                 List<MSTInvoiceType> Logdetails = DataReaderMapToList<MSTInvoiceType>(rdr);
+                rdr.Close();
+                responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParameters, responseErrorDetails);
                 responseErrorDetails.displayMsg = Logdetails.Count > 0 && Logdetails.FirstOrDefault().id > 0 ? _saveSuccess : _saveSuccess;
                 responseErrorDetails.responseContent = Newtonsoft.Json.JsonConvert.SerializeObject(new { status = false });
             }
@@ -197,9 +200,10 @@ namespace Project.Data.DAL
                 };
 
                 var rdr = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_saveLeaveType", sqlParameters);
-                responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParameters, responseErrorDetails);
 
                 List<MSTLeaveType> Logdetails = DataReaderMapToList<MSTLeaveType>(rdr);
+                rdr.Close();
+                responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParameters, responseErrorDetails);
                 responseErrorDetails.displayMsg = Logdetails.Count > 0 && Logdetails.FirstOrDefault().id > 0 ? _saveSuccess : _saveSuccess;
                 responseErrorDetails.responseContent = Newtonsoft.Json.JsonConvert.SerializeObject(new { status = false });
             }
@@ -238,9 +242,10 @@ namespace Project.Data.DAL
                 };
 
                 var rdr = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_saveHoliday", sqlParameters);
-                responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParameters, responseErrorDetails);
 
                 List<MSTLeaveType> Logdetails = DataReaderMapToList<MSTLeaveType>(rdr);
+                rdr.Close();
+                responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParameters, responseErrorDetails);
                 if (string.IsNullOrEmpty(responseErrorDetails.displayMsg))
                 {
                     responseErrorDetails.displayMsg = Logdetails.Count > 0 && Logdetails.FirstOrDefault().id > 0 ? _saveSuccess : _saveSuccess;
@@ -270,9 +275,10 @@ namespace Project.Data.DAL
 
                 };
                 var rdr = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_saveClient", sqlParameters);
-                responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParameters, responseErrorDetails);
 
                 List<MSTInvoiceType> Logdetails = DataReaderMapToList<MSTInvoiceType>(rdr);
+                rdr.Close();
+                responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParameters, responseErrorDetails);
                 responseErrorDetails.displayMsg = Logdetails.Count > 0 && Logdetails.FirstOrDefault().id > 0 ? _saveSuccess : _saveSuccess;
                 responseErrorDetails.responseContent = Newtonsoft.Json.JsonConvert.SerializeObject(new { status = false });
             }
@@ -313,9 +319,10 @@ namespace Project.Data.DAL
                 };
 
                 var rdr = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_savePartners", sqlParameters);
-                responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParameters, responseErrorDetails);
 
                 List<MSTInvoiceType> Logdetails = DataReaderMapToList<MSTInvoiceType>(rdr);
+                rdr.Close();
+                responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParameters, responseErrorDetails);
                 responseErrorDetails.displayMsg = Logdetails.Count > 0 && Logdetails.FirstOrDefault().id > 0 ? _saveSuccess : _saveSuccess;
                 responseErrorDetails.responseContent = Newtonsoft.Json.JsonConvert.SerializeObject(new { status = false });
             }
@@ -359,9 +366,10 @@ namespace Project.Data.DAL
                 };
 
                 var rdr = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_saveCurrency", sqlParameters);
-                responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParameters, responseErrorDetails);
 
                 List<MSTInvoiceType> Logdetails = DataReaderMapToList<MSTInvoiceType>(rdr);
+                rdr.Close();
+                responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParameters, responseErrorDetails);
                 responseErrorDetails.displayMsg = Logdetails.Count > 0 && Logdetails.FirstOrDefault().id > 0 ? _saveSuccess : _saveSuccess;
                 responseErrorDetails.responseContent = Newtonsoft.Json.JsonConvert.SerializeObject(new { status = false });
             }
@@ -404,9 +412,10 @@ namespace Project.Data.DAL
                     new SqlParameter("@displayMsg",responseErrorDetails.displayMsg){ Direction= ParameterDirection.Output,Size=Int32.MaxValue}
                 };
                 var rdr = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_saveInputFormat", sqlParameters);
-                responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParameters, responseErrorDetails);
 
                 List<MSTInvoiceType> Logdetails = DataReaderMapToList<MSTInvoiceType>(rdr);
+                rdr.Close();
+                responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParameters, responseErrorDetails);
                 responseErrorDetails.displayMsg = Logdetails.Count > 0 && Logdetails.FirstOrDefault().id > 0 ? _saveSuccess : _saveSuccess;
                 responseErrorDetails.responseContent = Newtonsoft.Json.JsonConvert.SerializeObject(new { status = false });
             }

@@ -31,7 +31,7 @@ namespace Project.Models.Model
 			}
 			set
 			{
-				content = value;
+				name = string.IsNullOrEmpty(value) ? value : value.ToBase64ToString();
 			}
 		}
 

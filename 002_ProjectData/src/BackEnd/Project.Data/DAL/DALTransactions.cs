@@ -73,11 +73,11 @@ namespace Project.Data.DAL
 
                 var reader = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_saveInvoiceNew", param);
 
+                List<MSTInvoiceType> dtResult = DataReaderMapToList<MSTInvoiceType>(reader);
+                reader.Close();
                 responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
 
-                List<MSTInvoiceType> dtResult = DataReaderMapToList<MSTInvoiceType>(reader);
-
-                responseErrorDetails.displayMsg = dtResult.Count > 0 && dtResult.FirstOrDefault().id > 0 ? _saveSuccess : _saveSuccess;
+                responseErrorDetails.displayMsg = dtResult.Count > 0 && dtResult.FirstOrDefault().id > 0 ? _saveSuccess : "Something Went Wrong";
 
                 responseErrorDetails.responseContent = JsonConvert.SerializeObject(new
                 {
@@ -111,9 +111,9 @@ namespace Project.Data.DAL
 
             var reader = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_getInvoiceWordDetails", param);
 
-            responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
-
             List<WordInvoiceData> finalResult = DataReaderMapToList<WordInvoiceData>(reader);
+            reader.Close();
+            responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
 
             if (!string.IsNullOrEmpty(finalResult.FirstOrDefault().invoiceInstallmentsString))
             {
@@ -158,9 +158,9 @@ namespace Project.Data.DAL
 
                 var reader = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_saveEL", param);
 
-                responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
-
                 List<TranEngagementLetter> dtResult = DataReaderMapToList<TranEngagementLetter>(reader);
+                reader.Close();
+                responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
 
                 if (dtResult.Count > 0 && dtResult.FirstOrDefault().elID > 0 && el.isFileModified)
                 {
@@ -239,16 +239,18 @@ namespace Project.Data.DAL
             dynamic obj = JsonConvert.DeserializeObject(trackingId);
 
             SqlParameter[] param = {
-                new SqlParameter("@orderBy", Convert.ToString(obj.orderBy)),
-                new SqlParameter("@whereClause", Convert.ToString(obj.whereClause)),
+                new SqlParameter("@orderBy", SafeClause<TranEngagementLetter>(Convert.ToString(obj.orderBy))),
+                new SqlParameter("@whereClause", SafeClause<TranEngagementLetter>(Convert.ToString(obj.whereClause))),
                 new SqlParameter("@loadAllData", loadAllData),
                 new SqlParameter("@statusCode",responseErrorDetails.statusCode){Direction = ParameterDirection.Output,Size = 50},
                 new SqlParameter("@errorMsg",responseErrorDetails._errorMsg){Direction = ParameterDirection.Output,Size = int.MaxValue},
                 new SqlParameter("@displayMsg",responseErrorDetails.displayMsg){Direction = ParameterDirection.Output,Size = int.MaxValue},
             };
             var reader = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_getELListnew", param);
+            List<TranEngagementLetter> list = DataReaderMapToList<TranEngagementLetter>(reader);
+            reader.Close();
             responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
-            return DataReaderMapToList<TranEngagementLetter>(reader);
+            return list;
         }
 
         public ResponseErrorDetails getListOfInvoice(string trackingId)
@@ -271,22 +273,24 @@ namespace Project.Data.DAL
             dynamic obj = JsonConvert.DeserializeObject(trackingId);
 
             SqlParameter[] param = {
-                new SqlParameter("@orderBy", Convert.ToString(obj.orderBy)),
-                new SqlParameter("@whereClause", Convert.ToString(obj.whereClause)),
+                new SqlParameter("@orderBy", SafeClause<TranInvoice>(Convert.ToString(obj.orderBy))),
+                new SqlParameter("@whereClause", SafeClause<TranInvoice>(Convert.ToString(obj.whereClause))),
                 new SqlParameter("@loadAllData", loadAllData),
                 new SqlParameter("@statusCode",responseErrorDetails.statusCode){Direction = ParameterDirection.Output,Size = 50},
                 new SqlParameter("@errorMsg",responseErrorDetails._errorMsg){Direction = ParameterDirection.Output,Size = int.MaxValue},
                 new SqlParameter("@displayMsg",responseErrorDetails.displayMsg){Direction = ParameterDirection.Output,Size = int.MaxValue},
             };
             var reader = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_getInvoiceListnew", param);
+            List<TranInvoice> list = DataReaderMapToList<TranInvoice>(reader);
+            reader.Close();
             responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
-            return DataReaderMapToList<TranInvoice>(reader);
+            return list;
         }
 
         public TranInvoice geInvoiceWord(string trackingId)
         {
             trackingId = trackingId.ToBase64ToString();
-            return invList().FirstOrDefault(x => x.invoiceID == Convert.ToInt64(trackingId));
+            return invList("{}".ToBase64()).FirstOrDefault(x => x.invoiceID == Convert.ToInt64(trackingId));
         }
 
         public ResponseErrorDetails getELWord(string trackingId)
@@ -299,7 +303,7 @@ namespace Project.Data.DAL
 
                 TranEngagementLetter val = elEditObj(trackId.Replace(isWord ? "elWord" : "elPDF", "").ToBase64()).FirstOrDefault();
 
-                string relativeURL = "/DownloadFiles/" + (isWord ? val.elWordFileName : val.elPDFFileName);
+                string relativeURL = "/DownloadFiles/" + Path.GetFileName(isWord ? val.elWordFileName : val.elPDFFileName);
 
                 string filePath = HostingEnvironment.MapPath("~" + relativeURL);
 
@@ -430,9 +434,9 @@ namespace Project.Data.DAL
 
                 var reader = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_getInvoiceEdit", param);
 
-                responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
-
                 List<TranInvoice> finalResult = DataReaderMapToList<TranInvoice>(reader);
+                reader.Close();
+                responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
 
                 responseErrorDetails.responseContent = JsonConvert.SerializeObject(finalResult.FirstOrDefault());
 
@@ -456,7 +460,9 @@ namespace Project.Data.DAL
 
             var reader = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_get" + name.Replace(" ", "_"), param);
 
-            return DataReaderMapToList<CommonReport>(reader);
+            List<CommonReport> list = DataReaderMapToList<CommonReport>(reader);
+            reader.Close();
+            return list;
         }
         public List<InvoiceChartReport> getChartReport(ExportInput exportInput)
         {
@@ -472,7 +478,9 @@ namespace Project.Data.DAL
 
             var reader = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_getInvoiceReportByPartner", param);
 
-            return DataReaderMapToList<InvoiceChartReport>(reader);
+            List<InvoiceChartReport> list = DataReaderMapToList<InvoiceChartReport>(reader);
+            reader.Close();
+            return list;
         }
 
         public ResponseErrorDetails getELEdit(string trackingId)
@@ -502,10 +510,9 @@ namespace Project.Data.DAL
 
             var reader = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_getELEdit", param);
 
-            responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
-
             List<TranEngagementLetter> finalResult = DataReaderMapToList<TranEngagementLetter>(reader);
             reader.Close();
+            responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
             if (finalResult.Count == 0) return finalResult;
             DALSaveFilesToDisk saveFilesToDisk = new DALSaveFilesToDisk();
 
@@ -537,9 +544,9 @@ namespace Project.Data.DAL
 
                 var reader = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_getELEdit", param);
 
-                responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
-
                 List<TranEngagementLetter> finalResult = DataReaderMapToList<TranEngagementLetter>(reader);
+                reader.Close();
+                responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
 
                 responseErrorDetails.responseContent = JsonConvert.SerializeObject(finalResult.FirstOrDefault());
             }
@@ -563,6 +570,7 @@ namespace Project.Data.DAL
                 var reader = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_getELInstallMentDetails", param);
 
                 List<InvoiceRequiredFromEL> finalResult = DataReaderMapToList<InvoiceRequiredFromEL>(reader);
+                reader.Close();
 
                 responseErrorDetails = SaveInvoice(setINvoiceDetails(finalResult.FirstOrDefault(), finalResult));
 
@@ -624,6 +632,7 @@ namespace Project.Data.DAL
             {
                 allReports.installMentList = DataReaderMapToList<TranEngagementLetterInstallments>(reader);
             }
+            reader.Close();
 
             return allReports;
         }
@@ -638,9 +647,9 @@ namespace Project.Data.DAL
 
             var reader = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_getELWordDetails", param);
 
-            responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
-
             List<WordELData> finalResult = DataReaderMapToList<WordELData>(reader);
+            reader.Close();
+            responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
 
             if (!string.IsNullOrEmpty(finalResult.FirstOrDefault().elInstallmentsString))
             {
@@ -664,7 +673,9 @@ namespace Project.Data.DAL
                 new SqlParameter("@displayMsg",responseErrorDetails.displayMsg){Direction = ParameterDirection.Output,Size = int.MaxValue},
                 };
             var reader = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_getAllPartnerInvoiceReport", param);
-            return DataReaderMapToList<CommonReport>(reader);
+            List<CommonReport> list = DataReaderMapToList<CommonReport>(reader);
+            reader.Close();
+            return list;
         }
         public string LOEInputFormatReportHTMLTOEXCEL(ExportInput exportInput)
         {

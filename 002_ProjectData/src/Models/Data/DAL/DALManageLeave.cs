@@ -40,8 +40,9 @@ namespace Project.Data.DAL
                  new SqlParameter("@displayMsg", responseErrorDetails.displayMsg){ Direction = ParameterDirection.Output, Size =  int.MaxValue}
                 };
                 SqlDataReader result = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_saveLeaveAllocation", param);
-                responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
                 List<MSTInvoiceType> resultList = DataReaderMapToList<MSTInvoiceType>(result);
+                result.Close();
+                responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
                 responseErrorDetails.displayMsg = resultList.Count > 0 && resultList.FirstOrDefault().id > 0 ? _saveSuccess : _saveSuccess;
                 responseErrorDetails.responseContent = JsonConvert.SerializeObject(new { error = false });
             }
@@ -64,8 +65,10 @@ namespace Project.Data.DAL
 
                 this.changeLeaveStatus(invoiceType.applicationId, invoiceType.applicationStatus, invoiceType.userId, _tokenData.userId);
 
-                responseErrorDetails.statusCode = 200;
-                responseErrorDetails.displayMsg = "Updated Successfully";
+                if (responseErrorDetails.statusCode == 200)
+                {
+                    responseErrorDetails.displayMsg = "Updated Successfully";
+                }
                 responseErrorDetails.responseContent = JsonConvert.SerializeObject(new { error = false });
             }
             catch (Exception ex)
@@ -87,8 +90,9 @@ namespace Project.Data.DAL
                  new SqlParameter("@displayMsg", responseErrorDetails.displayMsg){ Direction = ParameterDirection.Output, Size =  int.MaxValue}
                 };
                 SqlDataReader result = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_getLeaveEdit", param);
-                responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
                 List<tranLeaveApplication> resultList = DataReaderMapToList<tranLeaveApplication>(result);
+                result.Close();
+                responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
 
 
                 responseErrorDetails.responseContent = JsonConvert.SerializeObject(resultList.FirstOrDefault());
@@ -114,8 +118,9 @@ namespace Project.Data.DAL
                   
                 };
                 SqlDataReader result = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_getESSLUserSpecificDeductions", param);
-                responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
                 List<tranEsslTimesheetData> resultList = DataReaderMapToList<tranEsslTimesheetData>(result);
+                result.Close();
+                responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
 
 
                 responseErrorDetails.responseContent = JsonConvert.SerializeObject(resultList.Select(x => new {
@@ -195,8 +200,9 @@ namespace Project.Data.DAL
                  new SqlParameter("@displayMsg", responseErrorDetails.displayMsg){ Direction = ParameterDirection.Output, Size =  int.MaxValue}
                 };
                 SqlDataReader result = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_saveLeaveApplication", param);
-                responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
                 List<MSTInvoiceType> resultList = DataReaderMapToList<MSTInvoiceType>(result);
+                result.Close();
+                responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
                 if (responseErrorDetails.statusCode == 200)
                 {
                     responseErrorDetails.displayMsg = resultList.Count > 0 && resultList.FirstOrDefault().id > 0 ? _saveSuccess : _saveSuccess;
@@ -224,8 +230,9 @@ namespace Project.Data.DAL
                  new SqlParameter("@displayMsg", responseErrorDetails.displayMsg){ Direction = ParameterDirection.Output, Size =  int.MaxValue}
                 };
                 SqlDataReader result = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_getLeaveAllocation", param);
-                responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
                 List<tranLeaveAllocation> resultList = DataReaderMapToList<tranLeaveAllocation>(result);
+                result.Close();
+                responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
                 responseErrorDetails.responseContent = JsonConvert.SerializeObject(resultList);
             }
             catch (Exception ex)
@@ -253,8 +260,9 @@ namespace Project.Data.DAL
                  new SqlParameter("@displayMsg", responseErrorDetails.displayMsg){ Direction = ParameterDirection.Output, Size =  int.MaxValue}
                 };
                 SqlDataReader result = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_getLeaveApplicationList", param);
-                responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
                 List<tranLeaveApplication> resultList = DataReaderMapToList<tranLeaveApplication>(result);
+                result.Close();
+                responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
                 responseErrorDetails.responseContent = JsonConvert.SerializeObject(resultList);
             }
             catch (Exception ex)
@@ -291,8 +299,9 @@ namespace Project.Data.DAL
                  new SqlParameter("@displayMsg", responseErrorDetails.displayMsg){ Direction = ParameterDirection.Output, Size =  int.MaxValue}
                 };
                 SqlDataReader result = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_getMeetingList", param);
-                responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
                 List<TranMeetings> resultList = DataReaderMapToList<TranMeetings>(result);
+                result.Close();
+                responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
                 responseErrorDetails.responseContent = JsonConvert.SerializeObject(resultList);
 
             }
@@ -322,8 +331,9 @@ namespace Project.Data.DAL
                  new SqlParameter("@displayMsg", responseErrorDetails.displayMsg){ Direction = ParameterDirection.Output, Size =  int.MaxValue}
                 };
                 SqlDataReader result = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_getMeetingListGroupBy", param);
-                responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
                 List<TranMeetings> resultList = DataReaderMapToList<TranMeetings>(result);
+                result.Close();
+                responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
                 responseErrorDetails.responseContent = JsonConvert.SerializeObject(resultList);
 
             }
@@ -357,8 +367,9 @@ namespace Project.Data.DAL
                  new SqlParameter("@displayMsg", responseErrorDetails.displayMsg){ Direction = ParameterDirection.Output, Size =  int.MaxValue}
                 };
                 SqlDataReader result = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_saveMeeting", param);
-                responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
                 List<TranMeetings> resultList = DataReaderMapToList<TranMeetings>(result);
+                result.Close();
+                responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
                 responseErrorDetails.responseContent = JsonConvert.SerializeObject(resultList);
 
             }
@@ -574,7 +585,7 @@ namespace Project.Data.DAL
                     bool isWeekDay = false;
                     bool isHoliday = false;
                     var currentDate = new DateTime(year, month, day);
-                    var singleEmpDate = esslTimesheetData.Where(x => x.logDate.Day == day && x.employeeName == emp).FirstOrDefault();
+                    var singleEmpDate = esslTimesheetData.Where(x => x.logDate.Day == day && x.employeeName == emp).FirstOrDefault() ?? new tranEsslTimesheetData { userId = esslTimesheetData.First(x => x.employeeName == emp).userId };
                     TimeSpan.TryParseExact(singleEmpDate.esslFromTime.ToString(), "g", System.Globalization.CultureInfo.CurrentCulture, out TimeSpan esslFromTime);
                     TimeSpan.TryParseExact(singleEmpDate.esslToTime.ToString(), "g", System.Globalization.CultureInfo.CurrentCulture, out TimeSpan esslToTime);
                     TimeSpan.TryParseExact(singleEmpDate.esslTotalTime.ToString(), "g", System.Globalization.CultureInfo.CurrentCulture, out TimeSpan esslTotalTime);
@@ -687,8 +698,10 @@ namespace Project.Data.DAL
                  new SqlParameter("@displayMsg", responseErrorDetails.displayMsg){ Direction = ParameterDirection.Output, Size =  int.MaxValue}
                 };
             SqlDataReader result = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_getMusterData", param);
+            List<tranEsslTimesheetData> list = DataReaderMapToList<tranEsslTimesheetData>(result);
+            result.Close();
             responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
-            return DataReaderMapToList<tranEsslTimesheetData>(result);
+            return list;
         }
 
         internal List<tranLeaveApplication> getLeaveApplicationForMuster(int month, int year)
@@ -701,8 +714,10 @@ namespace Project.Data.DAL
                  new SqlParameter("@displayMsg", responseErrorDetails.displayMsg){ Direction = ParameterDirection.Output, Size =  int.MaxValue}
                 };
             SqlDataReader result = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_getMusterLeaveApplicationData", param);
+            List<tranLeaveApplication> list = DataReaderMapToList<tranLeaveApplication>(result);
+            result.Close();
             responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
-            return DataReaderMapToList<tranLeaveApplication>(result);
+            return list;
         }
         #endregion :::
 
@@ -718,6 +733,7 @@ namespace Project.Data.DAL
                  new SqlParameter("@displayMsg", responseErrorDetails.displayMsg){ Direction = ParameterDirection.Output, Size =  int.MaxValue}
                 };
             SqlHelper.ExecuteNonQuery(GetConectionString(), CommandType.StoredProcedure, "usp_updateLeaveApplicationStatus", param);
+            responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
 
         }
 
@@ -745,7 +761,9 @@ namespace Project.Data.DAL
                  new SqlParameter("@displayMsg", responseErrorDetails.displayMsg){ Direction = ParameterDirection.Output, Size =  int.MaxValue}
                 };
             SqlDataReader result = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_getMeetingFromToList", param);
-            return DataReaderMapToList<TranMeetings>(result);
+            List<TranMeetings> list = DataReaderMapToList<TranMeetings>(result);
+            result.Close();
+            return list;
 
         }
 
@@ -760,19 +778,25 @@ namespace Project.Data.DAL
                  new SqlParameter("@displayMsg", responseErrorDetails.displayMsg){ Direction = ParameterDirection.Output, Size =  int.MaxValue}
                 };
             SqlDataReader result = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_getLateMarkTimeDeductions", param);
-            return DataReaderMapToList<tranUserLateMarkTimings>(result);
+            List<tranUserLateMarkTimings> list = DataReaderMapToList<tranUserLateMarkTimings>(result);
+            result.Close();
+            return list;
         }
         public List<tranUserLateMarkTimings> GetDesignationWiseLateMarkTimingDeductions()
         {
 
             SqlDataReader result = SqlHelper.ExecuteReader(GetConectionString(), CommandType.StoredProcedure, "usp_GetDesignatinoWiseLateMarkDeduction");
-            return DataReaderMapToList<tranUserLateMarkTimings>(result);
+            List<tranUserLateMarkTimings> list = DataReaderMapToList<tranUserLateMarkTimings>(result);
+            result.Close();
+            return list;
         }
         public List<UserDesignationHistory> GetDesignationHistory()
         {
 
             SqlDataReader result = SqlHelper.ExecuteReader(GetConectionString(), CommandType.Text, "select UserId, UserDesignation, FromDate, CAST(ISNULL(ToDate, GETDATE()) AS DATE) AS ToDate from dbo.tblUserDesignationHistory ORDER BY UserId,FromDate DESC");
-            return DataReaderMapToList<UserDesignationHistory>(result);
+            List<UserDesignationHistory> list = DataReaderMapToList<UserDesignationHistory>(result);
+            result.Close();
+            return list;
         }
     }
 }
