@@ -21,6 +21,7 @@ namespace DorneDex.Tests
             Assert.NotNull(Api.Login(Api.AdminUser, Api.AdminPassword));
             Reply wrong = Api.GetTracked("api/account/authenticate", "admin,Admin@123,127.0.0.1", "");
             Assert.False((bool)wrong.Json["status"]);
+            Assert.Equal("Invalid username or password", wrong.displayMsg);
             Assert.Null(wrong.Json["trackingId"]);
         }
 

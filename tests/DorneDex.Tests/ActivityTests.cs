@@ -202,6 +202,7 @@ namespace DorneDex.Tests
             Assert.Equal(new[] { 1000m, 0m }, byPartner.Select(x => x.invoiceOutStandingAmt));
             Assert.Empty(dal.GetReportsData(today.AddDays(1), today.AddDays(1), "InvoiceReportByPartner", l.partnerId.ToString()));
             Assert.Equal(new[] { l.unpaid, l.paid }, dal.GetAllPartnerInvocie(today, today).Where(x => x.partnerName == l.code).Select(x => x.invoiceTextNo));
+            Assert.Equal(l.paid, dal.geInvoiceWord(Sql("SELECT invoiceID FROM TranInvoice WHERE invoiceTextNo = '" + l.paid + "'").ToString().ToBase64()).invoiceTextNo);
             Func<string, string[]> details = status => dal.GetInvoiceDetails(today, today, status).Rows.Cast<System.Data.DataRow>()
                 .Select(r => (string)r["invoiceTextNo"]).Where(n => n == l.paid || n == l.unpaid).ToArray();
             Assert.Equal(new[] { l.unpaid }, details("Unpaid"));

@@ -111,6 +111,8 @@ namespace DorneDex.Tests
             JToken edit = Api.GetTracked("api/manageLeave/leaveapp/edit", id.ToString()).Json;
             Assert.Equal("Rejected", (string)edit["applicationStatus"]);
             Assert.Equal(D(mon1.AddDays(14)), ((DateTime)edit["fromDate"]).ToString("yyyy-MM-dd"));
+            Reply missing = Api.Post("api/manageLeave/leaveapp/UpdateStatus", new { applicationId = int.MaxValue, applicationStatus = "Approved", userId = b });
+            Assert.Equal(new object[] { 404, "Leave application not found" }, new object[] { missing.statusCode, missing.displayMsg });
         }
 
         /// <summary>
@@ -218,6 +220,10 @@ namespace DorneDex.Tests
         {
             Month m = data.Value;
             DateTime last = first.AddMonths(2).AddDays(-1);
+            DateTime optional = first.AddMonths(1).AddDays(rnd.Next(28));
+            int optionalFy = optional.Month > 3 ? optional.Year : optional.Year - 1;
+            Assert.Equal(200, Api.Post("api/masters/holiday/Save", new { names = Api.Unique("opt"), holidayDate = D(optional),
+                finYear = optionalFy + "-" + (optionalFy + 1).ToString().Substring(2), holidayType = "Optional Holiday" }).statusCode);
             Reply reply = Api.GetTracked("api/manageLeave/muster/customEsslReport",
                 JsonConvert.SerializeObject(new { fromDate = D(first), toDate = D(last), teamIds = m.a + "," + m.b, teamType = "" }));
             string url = (string)reply.Json["url"];
@@ -234,6 +240,8 @@ namespace DorneDex.Tests
                 Assert.Contains("MTL", row.Cell(mon1.Day + 5).GetString());
                 Assert.Contains("07:30", row.Cell(mon1.Day + 8).GetString());
                 Assert.Contains("ATTD", row.Cell(mon1.Day + 10).GetString());
+                IXLRow header = book.Worksheet(2).RowsUsed().Single(r => r.Cell(1).GetString() == "Emlployee Name");
+                Assert.Equal(optional.ToString("d-ddd") + "**", header.Cell(optional.Day + 1).GetString());
             }
         }
     }

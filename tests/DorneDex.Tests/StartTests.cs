@@ -1,6 +1,8 @@
 using System.Net;
 using System.Net.Http;
+using Newtonsoft.Json;
 using Project.Models.Functions;
+using Project.Models.Model;
 using Xunit;
 
 namespace DorneDex.Tests
@@ -39,6 +41,16 @@ namespace DorneDex.Tests
             string token = AppSettingsGet.encrypt(json);
             Assert.NotEqual(json, token);
             Assert.Equal(json, AppSettingsGet.Decrypt(token));
+        }
+
+        [Fact]
+        public void ResponseContentReadsBackAndAConnectionOpensTwice()
+        {
+            var reply = JsonConvert.DeserializeObject<ResponseErrorDetails>("{\"statusCode\":200,\"content\":\"" + "[1]".ToBase64() + "\"}");
+            Assert.Equal("[1]", reply.responseContent);
+            var common = new Project.Data.DAL.DALCommon();
+            common.openConnection().Close();
+            common.openConnection().Close();
         }
 
         [Fact]

@@ -229,6 +229,7 @@ namespace DorneDex.Tests
             Assert.Matches("^" + d.code + "/\\d+/2024-25$", no);
             JToken edit = Edit("invoice", (long)row["invoiceID"]);
             Assert.Equal(name, (string)edit["clientName"]);
+            Assert.Equal("Something Went Wrong", Api.Post("api/transaction/invoice/Save", new { invoiceID = 999999999, invoiceDate = "2025-03-15", invoiceAmt = 1 }).displayMsg);
             Assert.Equal(2, JArray.Parse((string)edit["installMentDetailsList"]).Count);
 
             // the file is named by the number without its financial year
