@@ -190,6 +190,10 @@ namespace DorneDex.Tests
             string pdf = FileOf("el/downloadWord", d.elID + "elPDF");
             Assert.Equal("/DownloadFiles/" + d.client + ".pdf", pdf);
             Assert.Equal(Convert.FromBase64String(d.pdf.Split(',')[1]), Download(pdf));
+
+            // a stored file name with a folder part is written under its own name in the download folder
+            string named = Api.Unique("trElDir");
+            Assert.Equal("/DownloadFiles/" + named + ".docx", FileOf("el/downloadWord", d.NewLetter("letters/" + named) + "elWord"));
         }
 
         [Fact]
