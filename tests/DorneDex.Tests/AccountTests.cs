@@ -41,6 +41,14 @@ namespace DorneDex.Tests
             Assert.Contains(history, h => (string)h["ipAddress"] == ip && DateTime.Now - DateTime.Parse((string)h["loginDate"]) < TimeSpan.FromMinutes(5));
 
             Assert.Equal("admin", (string)Api.GetTracked("api/account/getUserEdit", "1", token).Json["username"]);
+
+            // each call gives its connection back: fifty calls leave the database's sessions where they were
+            Func<long> sessions = () => Convert.ToInt64(Microsoft.ApplicationBlocks.Data.SqlHelper.ExecuteScalar(new Project.Data.DAL.DALCommon().GetConectionString(),
+                System.Data.CommandType.Text, "SELECT COUNT(*) FROM information_schema.PROCESSLIST"));
+            long before = sessions();
+            for (int i = 0; i < 50; i++)
+                Api.Get("api/account/getLoginsHistory", token);
+            Assert.InRange(sessions() - before, -50, 3);
         }
 
         [Fact]
