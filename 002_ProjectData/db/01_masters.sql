@@ -92,7 +92,7 @@ BEGIN
    WHERE u.userId = userid AND u.isDeleted = 0;
 END $$
 
--- refuses a wrong old password through its output message; no result set, so the message reaches the caller
+-- refuses a wrong old password through its output message
 DROP PROCEDURE IF EXISTS usp_updateUserPassword $$
 CREATE PROCEDURE usp_updateUserPassword(IN oldpass VARCHAR(200), IN passwords VARCHAR(200), IN createdBy BIGINT,
   OUT statusCode INT, OUT errorMsg LONGTEXT, OUT displayMsg LONGTEXT)
