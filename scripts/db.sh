@@ -1,6 +1,6 @@
 #!/bin/bash
 # Starts MariaDB on 127.0.0.1:13306 with its own data folder (.run/mysql) and, when the database
-# DorneDex is missing, loads 002_ProjectData/db/*.sql into it. RELOAD=1 drops and reloads it.
+# DorneDex is missing, loads src/Project.Data/db/*.sql into it. RELOAD=1 drops and reloads it.
 set -e
 ROOT="$(cd "$(dirname "$0")/.." && pwd)"
 RUN="$ROOT/.run"
@@ -19,7 +19,7 @@ fi
 if [ "$RELOAD" = "1" ]; then $MYSQL -e "drop database if exists DorneDex"; fi
 if ! $MYSQL -e "use DorneDex" >/dev/null 2>&1; then
   $MYSQL -e "create database DorneDex character set utf8mb4 collate utf8mb4_general_ci"
-  for f in "$ROOT"/002_ProjectData/db/*.sql; do
+  for f in "$ROOT"/src/Project.Data/db/*.sql; do
     [ -e "$f" ] || continue
     $MYSQL DorneDex < "$f" || { echo "db: loading $(basename "$f") failed" >&2; exit 1; }
   done

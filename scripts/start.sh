@@ -4,7 +4,7 @@
 set -e
 ROOT="$(cd "$(dirname "$0")/.." && pwd)"
 RUN="$ROOT/.run"
-APP="$ROOT/001_DorneDex/src/DorneDex/DorneDex"
+APP="$ROOT/src/DorneDex"
 PORT="${DORNEDEX_PORT:-8080}"
 FCGI="${DORNEDEX_FCGI_PORT:-9000}"
 mkdir -p "$RUN" "$RUN/mail/tmp" "$RUN/mail/new" "$RUN/mail/cur"  # the Maildir aiosmtpd writes into

@@ -36,7 +36,7 @@ namespace DorneDex.Tests
         static string Root()
         {
             string r = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(r, "001_DorneDex")))
+            while (!Directory.Exists(Path.Combine(r, "src/DorneDex")))
                 r = Path.GetDirectoryName(r.TrimEnd('/'));
             return r;
         }
@@ -64,7 +64,7 @@ namespace DorneDex.Tests
         /// </summary>
         class AppRequest : SimpleWorkerRequest
         {
-            static readonly string app = Path.Combine(root, "001_DorneDex/src/DorneDex/DorneDex/");
+            static readonly string app = Path.Combine(root, "src/DorneDex/");
             public AppRequest() : base("/", app, "", "", TextWriter.Null) { }
             public override string MapPath(string path) { return Path.Combine(app, path.TrimStart('~', '/')); }
 
@@ -168,7 +168,7 @@ namespace DorneDex.Tests
             string mail = Mails("Username&nbsp;: " + name + " ").Single();
             Assert.Contains("X-RcptTo: " + name + "@user.example", mail);
             Assert.Contains("Password&nbsp;&nbsp;: pw1 ", mail);
-            string log = File.ReadAllText(Path.Combine(root, "001_DorneDex/src/DorneDex/DorneDex/Logs/Log_" + DateTime.Now.ToString("yyyy_MM_dd") + ".txt"));
+            string log = File.ReadAllText(Path.Combine(root, "src/DorneDex/Logs/Log_" + DateTime.Now.ToString("yyyy_MM_dd") + ".txt"));
             Assert.Contains("Username&nbsp;: " + name + " <br>Password&nbsp;&nbsp;: ******** <br>", log);
         }
 

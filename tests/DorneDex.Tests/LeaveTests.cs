@@ -229,9 +229,9 @@ namespace DorneDex.Tests
             string url = (string)reply.Json["url"];
             Assert.EndsWith(".xlsx", url);
             string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(root, "001_DorneDex")))
+            while (!Directory.Exists(Path.Combine(root, "src/DorneDex")))
                 root = Path.GetDirectoryName(root.TrimEnd('/'));
-            using (var book = new XLWorkbook(Path.Combine(root, "001_DorneDex/src/DorneDex/DorneDex") + url))
+            using (var book = new XLWorkbook(Path.Combine(root, "src/DorneDex") + url))
             {
                 Assert.Equal(new[] { first.ToString("MMMM yyy"), first.AddMonths(1).ToString("MMMM yyy") }, book.Worksheets.Select(s => s.Name).ToArray());
                 IXLWorksheet sheet = book.Worksheet(1);
