@@ -3,6 +3,7 @@ using System.Web.Hosting;
 using System.Web.Http;
 using System.Web.Http.Cors;
 using System.Web.Http.ExceptionHandling;
+using DorneDex.Filters;
 
 namespace DorneDex.App_Start
 {

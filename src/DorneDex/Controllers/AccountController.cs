@@ -10,8 +10,9 @@ using Project.Data.DAL;
 using System.Data.SqlClient;
 using System.Web;
 using Newtonsoft.Json;
+using DorneDex.Filters;
 
-namespace DorneDex.App_Start
+namespace DorneDex.Controllers
 {
     [RoutePrefix("api/account")]
     public class AccountController : CustomAPIController

@@ -4,7 +4,7 @@ using Project.Models.Model;
 using System.Web.Http;
 using System.Web.Hosting;
 
-namespace DorneDex.App_Start
+namespace DorneDex.Controllers
 {
     public class CustomAPIController : ApiController
     {

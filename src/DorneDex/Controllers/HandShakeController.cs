@@ -1,4 +1,4 @@
-using DorneDex.App_Start;
+using DorneDex.Filters;
 using Project.Data.DAL;
 using Project.Models.Model;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-using DorneDex.App_Start;
+using DorneDex.Filters;
 using Project.Data.DAL;
 using Project.Models.Model;
 using System.Collections.Generic;
@@ -14,17 +14,17 @@ namespace DorneDex.Controllers
     {
         [HttpPost]
         [Route("leaveAllocation/Save")]
-        public HttpResponseMessage SaveLeaveAllocation(List<tranLeaveAllocation> invoiceType)
+        public HttpResponseMessage SaveLeaveAllocation(List<tranLeaveAllocation> leaveAllocations)
         {
-            ResponseErrorDetails response = new DALManageLeave(_actualToke).SaveLeaveAllocation(invoiceType);
+            ResponseErrorDetails response = new DALManageLeave(_actualToke).SaveLeaveAllocation(leaveAllocations);
             return Request.CreateResponse(HttpStatusCode.OK, response);
         }
 
         [HttpPost]
         [Route("leaveAllocation/Get")]
-        public HttpResponseMessage GetLeaveAllocation(tranLeaveAllocation invoiceType)
+        public HttpResponseMessage GetLeaveAllocation(tranLeaveAllocation leaveAllocation)
         {
-            ResponseErrorDetails response = new DALManageLeave(_actualToke).GetLeaveAllocation(invoiceType);
+            ResponseErrorDetails response = new DALManageLeave(_actualToke).GetLeaveAllocation(leaveAllocation);
             return Request.CreateResponse(HttpStatusCode.OK, response);
         }
 
@@ -38,17 +38,17 @@ namespace DorneDex.Controllers
 
         [HttpPost]
         [Route("leaveapp/Get")]
-        public HttpResponseMessage GetLeaveApplicationList(tranLeaveApplication invoiceType)
+        public HttpResponseMessage GetLeaveApplicationList(tranLeaveApplication leaveApplication)
         {
-            ResponseErrorDetails response = new DALManageLeave(_actualToke).GetLeaveApplicationList(invoiceType);
+            ResponseErrorDetails response = new DALManageLeave(_actualToke).GetLeaveApplicationList(leaveApplication);
             return Request.CreateResponse(HttpStatusCode.OK, response);
         }
 
         [HttpPost]
         [Route("leaveapp/UpdateStatus")]
-        public HttpResponseMessage UpdateLeaveStatusFromLeaveApplication(tranLeaveApplication invoiceType)
+        public HttpResponseMessage UpdateLeaveStatusFromLeaveApplication(tranLeaveApplication leaveApplication)
         {
-            ResponseErrorDetails response = new DALManageLeave(_actualToke).SaveLeaveApplicationStatus(invoiceType);
+            ResponseErrorDetails response = new DALManageLeave(_actualToke).SaveLeaveApplicationStatus(leaveApplication);
             return Request.CreateResponse(HttpStatusCode.OK, response);
         }
 
@@ -72,9 +72,9 @@ namespace DorneDex.Controllers
 
         [HttpPost]
         [Route("manageMetting/Save")]
-        public HttpResponseMessage SaveMeetings(TranMeetings leaveapp)
+        public HttpResponseMessage SaveMeetings(TranMeetings meeting)
         {
-            ResponseErrorDetails response = new DALManageLeave(_actualToke).SaveMeetings(leaveapp);
+            ResponseErrorDetails response = new DALManageLeave(_actualToke).SaveMeetings(meeting);
             return Request.CreateResponse(HttpStatusCode.OK, response);
         }
 

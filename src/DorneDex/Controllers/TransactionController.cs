@@ -14,28 +14,26 @@ using Project.Models.Model;
 using DocumentFormat.OpenXml.Vml;
 using Vml = DocumentFormat.OpenXml.Vml;
 using DocumentFormat.OpenXml.Wordprocessing;
-using WDoc = DocumentFormat.OpenXml.Wordprocessing;
-using WLet = DocumentFormat.OpenXml.Wordprocessing;
-using WPara = DocumentFormat.OpenXml.Wordprocessing;
 using DocumentFormat.OpenXml;
 using OpenXmlPowerTools;
 using ClosedXML.Excel;
+using DorneDex.Filters;
 using System.Globalization;
 
 
 namespace DorneDex.Controllers
 {
-    [App_Start.CustomAuthFilter]
+    [CustomAuthFilter]
     [RoutePrefix("api/transaction")]
-    public class TransactionController : App_Start.CustomAPIController
+    public class TransactionController : CustomAPIController
     {
         #region Invoice save for the grid
         [HttpPost]
         [Route("invoice/Save")]
-        public HttpResponseMessage SaveInvoice(TranInvoice invoiceType)
+        public HttpResponseMessage SaveInvoice(TranInvoice invoice)
         {
-            invoiceType.invoiceCreatedFrom = "Manual";
-            ResponseErrorDetails res = new DALTransactions(_actualToke).SaveInvoice(invoiceType);
+            invoice.invoiceCreatedFrom = "Manual";
+            ResponseErrorDetails res = new DALTransactions(_actualToke).SaveInvoice(invoice);
             return this.Request.CreateResponse(System.Net.HttpStatusCode.OK, res);
         }
         #endregion
@@ -189,7 +187,7 @@ namespace DorneDex.Controllers
 
             FileInfo sourceFile = new FileInfo(actualFile);
             sourceFile.MoveTo(toSaveFile);
-            response.responseContent = JsonConvert.SerializeObject(new g<string>(forWordDowImport));
+            response.responseContent = JsonConvert.SerializeObject(new { fileName = forWordDowImport });
             response.statusCode = 200;
             return this.Request.CreateResponse(System.Net.HttpStatusCode.OK, response);
         }
@@ -226,14 +224,11 @@ namespace DorneDex.Controllers
                     {"cparterser",data.invoiceTextNo.Contains("TC")||data.invoiceTextNo.Contains("IM") ||data.invoiceTextNo.Contains("SR") ?"Senior Partner":"Partner" },
                     {"tdsAmount",data.tdsAmt>0? "(after deducting TDS @ 10% of Rs. "+String.Format(indianCurrency, "{0:#,#}", data.tdsAmt)+"/-)":"" }
                 };
-                string filename = actualFile;
-                string targetFile = codeGeneralFilePath;
-                List<TranInvoiceInstallments> installmentList = data.invoiceInstallmentsList;
-                saveWord(targetFile, filename, installmentList, dict, new Dictionary<string, string>()
+                saveWord(codeGeneralFilePath, actualFile, data.invoiceInstallmentsList, dict, new Dictionary<string, string>()
                 { { "invoiceClientAddress", data.clientAddress }, { "gstNo", data.gstNo } });
                 convertToPDF(actualFile);
                 saveFileName = saveFileName.Replace("docx", "pdf");
-                response.responseContent = JsonConvert.SerializeObject(new g<string>(saveFileName));
+                response.responseContent = JsonConvert.SerializeObject(new { fileName = saveFileName });
                 response.statusCode = 200;
             }
             catch (Exception e)
@@ -251,7 +246,7 @@ namespace DorneDex.Controllers
             indianCurrency.NumberFormat.CurrencySymbol = "";
             using (MemoryStream mem = new MemoryStream())
             {
-                mem.Write(file, 0, (int)file.Length);
+                mem.Write(file, 0, file.Length);
                 using (WordprocessingDocument doc = WordprocessingDocument.Open(mem, true))
                 {
                     foreach (var txt in doc.MainDocumentPart.Document.Body.Descendants<Text>())

@@ -1,12 +1,13 @@
 using System.Net;
 using System.Net.Http;
 using System.Web.Http;
+using DorneDex.Filters;
 using Project.Data;
 using Project.Data.DAL;
 using Project.Models.Model;
 using Project.Models.Model.Masters;
 
-namespace DorneDex.App_Start
+namespace DorneDex.Controllers
 {
     [CustomAuthFilter]
     [RoutePrefix("api/masters")]
@@ -149,10 +150,10 @@ namespace DorneDex.App_Start
 
         #region Leave Type
         [HttpPost, Route("leaveType/Save")]
-        public HttpResponseMessage SaveLeaveType([FromBody] MSTLeaveType partner)
+        public HttpResponseMessage SaveLeaveType([FromBody] MSTLeaveType leaveType)
         {
 
-            ResponseErrorDetails objResponseDetail = new DALSaveMasters(_actualToke).SaveLeaveType(partner);
+            ResponseErrorDetails objResponseDetail = new DALSaveMasters(_actualToke).SaveLeaveType(leaveType);
             return Request.CreateResponse(HttpStatusCode.OK, objResponseDetail);
 
         }
@@ -166,10 +167,10 @@ namespace DorneDex.App_Start
         #endregion
         #region Holiday
         [HttpPost, Route("holiday/Save")]
-        public HttpResponseMessage SaveHoliday([FromBody] MSTHoliday partner)
+        public HttpResponseMessage SaveHoliday([FromBody] MSTHoliday holiday)
         {
 
-            ResponseErrorDetails objResponseDetail = new DALSaveMasters(_actualToke).SaveHoliday(partner);
+            ResponseErrorDetails objResponseDetail = new DALSaveMasters(_actualToke).SaveHoliday(holiday);
             return Request.CreateResponse(HttpStatusCode.OK, objResponseDetail);
 
         }

@@ -6,7 +6,7 @@ using System.Web.Http.Filters;
 using Project.Models.Functions;
 using Project.Models.Model;
 
-namespace DorneDex.App_Start
+namespace DorneDex.Filters
 {
     /// <summary>
     /// A custom authorization filter that reads the encrypted token from the Authorization header,

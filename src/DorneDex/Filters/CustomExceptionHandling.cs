@@ -5,7 +5,7 @@ using System.Web.Http;
 using System.Web.Http.ExceptionHandling;
 using System.Web.Http.Filters;
 
-namespace DorneDex.App_Start
+namespace DorneDex.Filters
 {
     /// <summary>
     /// Global filter to handle exceptions from api Service 

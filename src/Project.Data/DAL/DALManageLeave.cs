@@ -28,12 +28,12 @@ namespace Project.Data.DAL
         /// Save leave Allocation
         /// </summary>
         /// <returns></returns>
-        public ResponseErrorDetails SaveLeaveAllocation(List<tranLeaveAllocation> invoiceType)
+        public ResponseErrorDetails SaveLeaveAllocation(List<tranLeaveAllocation> leaveAllocations)
         {
             try
             {
                 SqlParameter[] param = new SqlParameter[] { 
-                 new SqlParameter("@data", JsonConvert.SerializeObject(invoiceType)),
+                 new SqlParameter("@data", JsonConvert.SerializeObject(leaveAllocations)),
                  new SqlParameter("@createdBy",_tokenData.userId), 
                  new SqlParameter("@statusCode", responseErrorDetails.statusCode){ Direction = ParameterDirection.Output, Size = 50},
                  new SqlParameter("@errorMsg", responseErrorDetails._errorMsg){ Direction = ParameterDirection.Output, Size = int.MaxValue},
@@ -58,12 +58,12 @@ namespace Project.Data.DAL
 
 
         #region ::: Leave Application
-        public ResponseErrorDetails SaveLeaveApplicationStatus(tranLeaveApplication invoiceType)
+        public ResponseErrorDetails SaveLeaveApplicationStatus(tranLeaveApplication leaveApplication)
         {
             try
             {
 
-                this.changeLeaveStatus(invoiceType.applicationId, invoiceType.applicationStatus, invoiceType.userId, _tokenData.userId);
+                this.changeLeaveStatus(leaveApplication.applicationId, leaveApplication.applicationStatus, leaveApplication.userId, _tokenData.userId);
 
                 if (responseErrorDetails.statusCode == 200)
                 {
@@ -215,15 +215,15 @@ namespace Project.Data.DAL
             }
             return responseErrorDetails;
         }
-        public ResponseErrorDetails GetLeaveAllocation(tranLeaveAllocation invoiceType)
+        public ResponseErrorDetails GetLeaveAllocation(tranLeaveAllocation leaveAllocation)
         {
             try
             {
                 SqlParameter[] param = new SqlParameter[] { 
-                 new SqlParameter("@finYear", invoiceType.finYear), 
-                new SqlParameter("@leaveTypeId",invoiceType.leaveTypeId),
-                 new SqlParameter("@userId", invoiceType.userId),
-                 new SqlParameter("@userDesignation", invoiceType.userDesignation),
+                 new SqlParameter("@finYear", leaveAllocation.finYear), 
+                new SqlParameter("@leaveTypeId",leaveAllocation.leaveTypeId),
+                 new SqlParameter("@userId", leaveAllocation.userId),
+                 new SqlParameter("@userDesignation", leaveAllocation.userDesignation),
                  new SqlParameter("@createdBy",_tokenData.userId),
                  new SqlParameter("@statusCode", responseErrorDetails.statusCode){ Direction = ParameterDirection.Output, Size = 50},
                  new SqlParameter("@errorMsg", responseErrorDetails._errorMsg){ Direction = ParameterDirection.Output, Size = int.MaxValue},
@@ -245,15 +245,15 @@ namespace Project.Data.DAL
         /// Get Leave Application List
         /// </summary>
         /// <returns></returns>
-        public ResponseErrorDetails GetLeaveApplicationList(tranLeaveApplication invoiceType)
+        public ResponseErrorDetails GetLeaveApplicationList(tranLeaveApplication leaveApplication)
         {
             try
             {
                 SqlParameter[] param = new SqlParameter[] { 
-                 new SqlParameter("@finYear", invoiceType.finYear), 
-                new SqlParameter("@leaveTypeId",invoiceType.leaveTypeId),
-                 new SqlParameter("@userId", invoiceType.userId),
-                 new SqlParameter("@applicationStatus", invoiceType.applicationStatus),
+                 new SqlParameter("@finYear", leaveApplication.finYear), 
+                new SqlParameter("@leaveTypeId",leaveApplication.leaveTypeId),
+                 new SqlParameter("@userId", leaveApplication.userId),
+                 new SqlParameter("@applicationStatus", leaveApplication.applicationStatus),
                  new SqlParameter("@createdBy",_tokenData.userId),
                  new SqlParameter("@statusCode", responseErrorDetails.statusCode){ Direction = ParameterDirection.Output, Size = 50},
                  new SqlParameter("@errorMsg", responseErrorDetails._errorMsg){ Direction = ParameterDirection.Output, Size = int.MaxValue},

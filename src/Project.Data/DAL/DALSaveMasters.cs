@@ -185,14 +185,14 @@ namespace Project.Data.DAL
         }
         #region Masters1
      
-        public ResponseErrorDetails SaveLeaveType(MSTLeaveType partner)
+        public ResponseErrorDetails SaveLeaveType(MSTLeaveType leaveType)
         {
             try
             {
                 SqlParameter[] sqlParameters = {
-                    new SqlParameter("@id",partner.id),
-                    new SqlParameter("@names", partner.names),
-                    new SqlParameter("@code", partner.code),
+                    new SqlParameter("@id",leaveType.id),
+                    new SqlParameter("@names", leaveType.names),
+                    new SqlParameter("@code", leaveType.code),
                      new SqlParameter("@createdBy",_tokenData.userId),
                     new SqlParameter("@statusCode",responseErrorDetails.statusCode){ Direction= ParameterDirection.Output,Size=50},
                     new SqlParameter("@errorMsg",responseErrorDetails._errorMsg){ Direction= ParameterDirection.Output,Size=Int32.MaxValue},
@@ -225,16 +225,16 @@ namespace Project.Data.DAL
             return responseErrorDetails;
         }
 
-        public ResponseErrorDetails SaveHoliday(MSTHoliday partner)
+        public ResponseErrorDetails SaveHoliday(MSTHoliday holiday)
         {
             try
             {
                 SqlParameter[] sqlParameters = {
-                    new SqlParameter("@id",partner.id),
-                    new SqlParameter("@names", partner.names),
-                    new SqlParameter("@holidayDate", partner.holidayDate),
-                    new SqlParameter("@finYear", partner.finYear),
-                    new SqlParameter("@holidayType", partner.holidayType),
+                    new SqlParameter("@id",holiday.id),
+                    new SqlParameter("@names", holiday.names),
+                    new SqlParameter("@holidayDate", holiday.holidayDate),
+                    new SqlParameter("@finYear", holiday.finYear),
+                    new SqlParameter("@holidayType", holiday.holidayType),
                      new SqlParameter("@createdBy",_tokenData.userId),
                     new SqlParameter("@statusCode",responseErrorDetails.statusCode){ Direction= ParameterDirection.Output,Size=50},
                     new SqlParameter("@errorMsg",responseErrorDetails._errorMsg){ Direction= ParameterDirection.Output,Size=Int32.MaxValue},
