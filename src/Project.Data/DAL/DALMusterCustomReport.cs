@@ -33,16 +33,16 @@ namespace Project.Data.DAL
       this.responseErrorDetails = new ResponseErrorDetails();
       try
       {
-        List<string> stringList1 = this.ConvertToListString(Convert.ToString(jDocument.teamType));
-        List<string> stringList2 = this.ConvertToListString(Convert.ToString(jDocument.teamIds));
+        List<string> teamTypes = this.ConvertToListString(Convert.ToString(jDocument.teamType));
+        List<string> teamIds = this.ConvertToListString(Convert.ToString(jDocument.teamIds));
         this.responseErrorDetails.statusCode = 200;
         DateTime fromDate = Convert.ToDateTime(jDocument.fromDate);
         DateTime toDate = Convert.ToDateTime(jDocument.toDate);
-        responseErrorDetails.responseContent = JsonConvert.SerializeObject((object) new
+        responseErrorDetails.responseContent = JsonConvert.SerializeObject(new
         {
           url = this.PrepareMusterReport(fromDate, toDate,
-            ((IEnumerable<string>)stringList2).Count<string>() > 0 ? stringList2.Select<string, long>((Func<string, long>)(long.Parse)).ToList<long>() : new List<long>(),
-            stringList1)
+            teamIds.Count > 0 ? teamIds.Select(long.Parse).ToList() : new List<long>(),
+            teamTypes)
         });
       }
       catch (Exception ex)
@@ -57,8 +57,7 @@ namespace Project.Data.DAL
     {
       return string.IsNullOrEmpty(value)?
         new List<string>() : 
-        ((IEnumerable<string>) ((IEnumerable<string>) value.Split(','))
-        .ToArray<string>()).ToList<string>();
+        value.Split(',').ToList();
     }
 
     public string PrepareMusterReport(DateTime fromDate, 
@@ -71,14 +70,14 @@ namespace Project.Data.DAL
       XLWorkbook xlWorkbook = new XLWorkbook();
       string new_file_path = $"/DownloadFiles/Muster_{fromDate.ToString("dd_MMM_yyy")}_To_{toDate.ToString("dd_MMM_yyy")}_{DateTime.Now.ToBinary().ToString().Substring(2, 10)}{fileExtenstion}";
       string physical_path = HostingEnvironment.MapPath("~" + new_file_path);
-      DateTime dateTime = fromDate;
+      DateTime reportMonth = fromDate;
       DateTime end = new DateTime(toDate.Year, toDate.Month, DateTime.DaysInMonth(toDate.Year, toDate.Month));
       do
       {
-        this.GenerateMusterReport(ref xlWorkbook, fromDate, toDate, dateTime.Month, dateTime.Year, userIdsList, teamTypeList);
-        dateTime = dateTime.AddMonths(1);
+        this.GenerateMusterReport(ref xlWorkbook, fromDate, toDate, reportMonth.Month, reportMonth.Year, userIdsList, teamTypeList);
+        reportMonth = reportMonth.AddMonths(1);
       }
-      while (dateTime <= end);
+      while (reportMonth <= end);
       xlWorkbook.SaveAs(physical_path);
       return new_file_path;
     }
@@ -93,44 +92,44 @@ namespace Project.Data.DAL
       List<string> teamTypeList
       )
     {
-      DateTime fromDate1 = new DateTime(year, month, 1);
-      DateTime endDate = new DateTime(year, month, DateTime.DaysInMonth(year, month));
-      DALManageLeave ManageLeaveLeave = new DALManageLeave(this._tokenData);
-      List<tranEsslTimesheetData> esslTimesheetDataList = ManageLeaveLeave.getEsslTimesheetDataForMuster(month, year);
-      List<tranLeaveApplication> leaveApplications = ManageLeaveLeave.getLeaveApplicationForMuster(month, year);
+      DateTime monthStart = new DateTime(year, month, 1);
+      DateTime monthEnd = new DateTime(year, month, DateTime.DaysInMonth(year, month));
+      DALManageLeave manageLeave = new DALManageLeave(this._tokenData);
+      List<tranEsslTimesheetData> esslTimesheetDataList = manageLeave.getEsslTimesheetDataForMuster(month, year);
+      List<tranLeaveApplication> leaveApplications = manageLeave.getLeaveApplicationForMuster(month, year);
       List<MSTHoliday> holidayList = new DALGetMasters(this._tokenData).GetHolidayByMonthYear(month, year);
-      List<TranMeetings> allMeetings = ManageLeaveLeave.GetMeetingMonthWise(month, year);
+      List<TranMeetings> allMeetings = manageLeave.GetMeetingMonthWise(month, year);
       List<string> empList;
-      if (((IEnumerable<long>)userIdsList).Count<long>() > 0)
+      if (userIdsList.Count > 0)
         empList = esslTimesheetDataList
             .Where(x => userIdsList.Contains(x.userId))
             .Select(x => x.employeeName)
             .Distinct()
-            .ToList<string>();
-      else if (((IEnumerable<string>)teamTypeList).Count<string>() > 0)
+            .ToList();
+      else if (teamTypeList.Count > 0)
       {
         empList = esslTimesheetDataList
             .Where(x => teamTypeList.Contains(x.teamType))
             .Select(x => x.employeeName)
             .Distinct()
-            .ToList<string>();
+            .ToList();
       }
       else
-        empList = esslTimesheetDataList.Select(x => x.employeeName).Distinct().ToList<string>();
+        empList = esslTimesheetDataList.Select(x => x.employeeName).Distinct().ToList();
 
-      DateTime personInTime = this.GetSecondSatruday(month, year);
-      MSTHoliday mstHoliday = holidayList.Where(x => x.holidayType == "Working Saturday").ToList().Count > 0 ? holidayList.Where(x => x.holidayType == "Working Saturday").FirstOrDefault() : (MSTHoliday)null;
+      DateTime workingSaturday = this.GetSecondSatruday(month, year);
+      MSTHoliday mstHoliday = holidayList.Where(x => x.holidayType == "Working Saturday").ToList().Count > 0 ? holidayList.Where(x => x.holidayType == "Working Saturday").FirstOrDefault() : null;
       if (mstHoliday != null)
-        personInTime = mstHoliday.holidayDate;
-      IXLWorksheet sheet = workbook.Worksheets.Add(fromDate1.ToString("MMMM yyy"));
+        workingSaturday = mstHoliday.holidayDate;
+      IXLWorksheet sheet = workbook.Worksheets.Add(monthStart.ToString("MMMM yyy"));
       int columnIndex = 1;
       int rowIndex = 1;
-      sheet.Cell(rowIndex, 2).SetValue<string>("");
+      sheet.Cell(rowIndex, 2).SetValue("");
       ++rowIndex;
 
       // Report title
       IXLCell titleCell = sheet.Cell(rowIndex, 3);
-      titleCell.SetValue<string>("Muster Report " + fromDate1.ToString("MMMM yyy"));
+      titleCell.SetValue("Muster Report " + monthStart.ToString("MMMM yyy"));
       titleCell.Style.Font.Bold = true;
       titleCell.Style.Font.FontSize = 16.0;
       titleCell.Style.Alignment.Horizontal = XLAlignmentHorizontalValues.Center;
@@ -138,9 +137,9 @@ namespace Project.Data.DAL
       sheet.Range(sheet.Cell(rowIndex, 3), sheet.Cell(rowIndex, 12)).Merge();
       sheet.Row(rowIndex).Height = 35.0;
       ++rowIndex;
-      sheet.Cell(rowIndex, 2).SetValue<string>("");
+      sheet.Cell(rowIndex, 2).SetValue("");
       ++rowIndex;
-      sheet.Cell(rowIndex, 2).SetValue<string>("");
+      sheet.Cell(rowIndex, 2).SetValue("");
       ++rowIndex;
 
       // Legend
@@ -164,36 +163,36 @@ namespace Project.Data.DAL
       ++rowIndex;
       this.AddLegendRow(sheet, rowIndex, "Attendance Missing Deduction").Style.Font.FontColor = XLColor.MediumTurquoise;
       ++rowIndex;
-      sheet.Cell(rowIndex, 2).SetValue<string>("");
+      sheet.Cell(rowIndex, 2).SetValue("");
       ++rowIndex;
-      sheet.Cell(rowIndex, 2).SetValue<string>("");
+      sheet.Cell(rowIndex, 2).SetValue("");
       ++rowIndex;
 
       // Add employee name
-      sheet.Cell(rowIndex, columnIndex).SetValue<string>("Emlployee Name");
+      sheet.Cell(rowIndex, columnIndex).SetValue("Emlployee Name");
       sheet.Cell(rowIndex, columnIndex).Style.Border.OutsideBorder = XLBorderStyleValues.Thin;
       sheet.Cell(rowIndex, columnIndex).Style.Alignment.Horizontal = XLAlignmentHorizontalValues.Left;
       sheet.Cell(rowIndex, columnIndex).Style.Alignment.Vertical = XLAlignmentVerticalValues.Center;
 
-      for (DateTime currentDate = fromDate1; currentDate <= endDate; currentDate = currentDate.AddDays(1.0))
+      for (DateTime currentDate = monthStart; currentDate <= monthEnd; currentDate = currentDate.AddDays(1))
       {
         if (currentDate >= fromDate && currentDate <= toDate)
         {
           ++columnIndex;
           IXLCell sheetCell = sheet.Cell(rowIndex, columnIndex);
           this.applyCommonStyle(ref sheetCell);
-          sheetCell.SetValue<string>(Convert.ToString(currentDate.ToString("d-ddd")));
-          if (currentDate.DayOfWeek == DayOfWeek.Sunday || currentDate.DayOfWeek == DayOfWeek.Saturday && currentDate.Day != personInTime.Day)
+          sheetCell.SetValue(currentDate.ToString("d-ddd"));
+          if (currentDate.DayOfWeek == DayOfWeek.Sunday || currentDate.DayOfWeek == DayOfWeek.Saturday && currentDate.Day != workingSaturday.Day)
             sheetCell.Style.Fill.BackgroundColor = XLColor.Yellow;
-          if (holidayList.Where<MSTHoliday>((Func<MSTHoliday, bool>)(x => x.holidayDate.ToShortDateString() == currentDate.ToShortDateString() && x.holidayType != "Working Saturday" && x.holidayType != "Optional Holiday")).FirstOrDefault<MSTHoliday>() != null)
+          if (holidayList.Where(x => x.holidayDate.ToShortDateString() == currentDate.ToShortDateString() && x.holidayType != "Working Saturday" && x.holidayType != "Optional Holiday").FirstOrDefault() != null)
           {
             sheetCell.Style.Fill.BackgroundColor = XLColor.LightGreen;
-            sheetCell.SetValue<string>(Convert.ToString((object)sheetCell.Value) + "*");
+            sheetCell.SetValue(Convert.ToString(sheetCell.Value) + "*");
           }
-          else if (holidayList.Where<MSTHoliday>((Func<MSTHoliday, bool>)(x => x.holidayDate.ToShortDateString() == currentDate.ToShortDateString() && x.holidayType == "Optional Holiday")).FirstOrDefault<MSTHoliday>() != null)
+          else if (holidayList.Where(x => x.holidayDate.ToShortDateString() == currentDate.ToShortDateString() && x.holidayType == "Optional Holiday").FirstOrDefault() != null)
           {
             sheetCell.Style.Fill.BackgroundColor = XLColor.LightGreen;
-            sheetCell.SetValue<string>(Convert.ToString((object)sheetCell.Value) + "**");
+            sheetCell.SetValue(Convert.ToString(sheetCell.Value) + "**");
           }
         }
       }
@@ -202,45 +201,40 @@ namespace Project.Data.DAL
       foreach (string emp in empList)
       {
         ++rowIndex;
-        int num1 = 1;
+        int dayColumnIndex = 1;
 
         // Add employee name slot
-        sheet.Cell(rowIndex, num1).SetValue<string>(emp);
-        sheet.Cell(rowIndex, num1).Style.Border.OutsideBorder = XLBorderStyleValues.Thin;
-        sheet.Cell(rowIndex, num1).Style.Alignment.Vertical = XLAlignmentVerticalValues.Center;
+        sheet.Cell(rowIndex, dayColumnIndex).SetValue(emp);
+        sheet.Cell(rowIndex, dayColumnIndex).Style.Border.OutsideBorder = XLBorderStyleValues.Thin;
+        sheet.Cell(rowIndex, dayColumnIndex).Style.Alignment.Vertical = XLAlignmentVerticalValues.Center;
 
-        for (DateTime currentDate = fromDate1; currentDate <= endDate; currentDate = currentDate.AddDays(1.0))
+        for (DateTime currentDate = monthStart; currentDate <= monthEnd; currentDate = currentDate.AddDays(1))
         {
           if (currentDate >= fromDate && currentDate <= toDate)
           {
-            num1 = num1 + 1;
-            IXLCell sheetCell = sheet.Cell(rowIndex, num1);
+            dayColumnIndex = dayColumnIndex + 1;
+            IXLCell sheetCell = sheet.Cell(rowIndex, dayColumnIndex);
             this.applyCommonStyle(ref sheetCell);
             bool isHoliday = false;
             bool isWeekDay = false;
-            tranEsslTimesheetData esslTimesheetData = esslTimesheetDataList.FirstOrDefault<tranEsslTimesheetData>((Func<tranEsslTimesheetData, bool>)(x =>
-            {
-              DateTime? logDate = x.logDate;
-              DateTime dateTime1 = currentDate;
-              return logDate.HasValue && logDate.GetValueOrDefault() == dateTime1 && x.employeeName == emp;
-            }));
+            tranEsslTimesheetData esslTimesheetData = esslTimesheetDataList.FirstOrDefault(x => x.logDate == currentDate && x.employeeName == emp);
             TimeSpan outEsslFromTime;
             TimeSpan outEsslToTime;
             TimeSpan outEsslTotalTime;
-            TimeSpan outEsslTotalTime2;
+            TimeSpan outTsTotalTime;
             TimeSpan.TryParseExact(esslTimesheetData.esslFromTime.ToString(), "g", CultureInfo.CurrentCulture, out outEsslFromTime);
             TimeSpan.TryParseExact(esslTimesheetData.esslToTime.ToString(), "g", CultureInfo.CurrentCulture, out outEsslToTime);
             TimeSpan.TryParseExact(esslTimesheetData.esslTotalTime.ToString(), "g", CultureInfo.CurrentCulture, out outEsslTotalTime);
-            TimeSpan.TryParseExact(esslTimesheetData.tsTotalTime.ToString(), "g", CultureInfo.CurrentCulture, out outEsslTotalTime2);
+            TimeSpan.TryParseExact(esslTimesheetData.tsTotalTime.ToString(), "g", CultureInfo.CurrentCulture, out outTsTotalTime);
             IXLRichText currentCellRichText = sheetCell.CreateRichText();
-            tranLeaveApplication leaveFound = leaveApplications.FirstOrDefault<tranLeaveApplication>((Func<tranLeaveApplication, bool>)(x => x.employeeName == emp && currentDate >= x.fromDate && currentDate <= x.toDate));
-            TranMeetings tranMeetings = allMeetings.Where<TranMeetings>((Func<TranMeetings, bool>)(x => x.employeeName == emp && currentDate >= x.fromDate && currentDate <= x.toDate)).FirstOrDefault<TranMeetings>();
-            if (holidayList.Where<MSTHoliday>((Func<MSTHoliday, bool>)(x => x.holidayDate.ToShortDateString() == currentDate.ToShortDateString() && x.holidayType != "Working Saturday")).FirstOrDefault<MSTHoliday>() != null)
+            tranLeaveApplication leaveFound = leaveApplications.FirstOrDefault(x => x.employeeName == emp && currentDate >= x.fromDate && currentDate <= x.toDate);
+            TranMeetings tranMeetings = allMeetings.Where(x => x.employeeName == emp && currentDate >= x.fromDate && currentDate <= x.toDate).FirstOrDefault();
+            if (holidayList.Where(x => x.holidayDate.ToShortDateString() == currentDate.ToShortDateString() && x.holidayType != "Working Saturday").FirstOrDefault() != null)
             {
               sheetCell.Style.Fill.BackgroundColor = XLColor.LightGreen;
               isHoliday = true;
             }
-            if (currentDate.DayOfWeek == DayOfWeek.Sunday || currentDate.DayOfWeek == DayOfWeek.Saturday && currentDate.Day != personInTime.Day)
+            if (currentDate.DayOfWeek == DayOfWeek.Sunday || currentDate.DayOfWeek == DayOfWeek.Saturday && currentDate.Day != workingSaturday.Day)
             {
               sheetCell.Style.Fill.BackgroundColor = XLColor.Yellow;
               isWeekDay = true;
@@ -258,37 +252,37 @@ namespace Project.Data.DAL
                 esslTimesheetData.esslLateMarkDeduction,
                 esslTimesheetData.esslTotalHoursNotCompleted
                 );
-              string str = this.timesheetData(outEsslTotalTime2, isWeekDay, isHoliday, leaveFound);
-              if (!string.IsNullOrEmpty(str))
-                currentCellRichText.AddText(str);
-              if (esslTimesheetData.tsLeaveDeduction > Decimal.Zero)
+              string timesheetText = this.timesheetData(outTsTotalTime, isWeekDay, isHoliday, leaveFound);
+              if (!string.IsNullOrEmpty(timesheetText))
+                currentCellRichText.AddText(timesheetText);
+              if (esslTimesheetData.tsLeaveDeduction > 0)
                 currentCellRichText.AddNewLine().AddText(esslTimesheetData.tsLeaveDeduction.ToString()).SetBold().SetFontColor(XLColor.Magenta);
-              if (esslTimesheetData.esslLateMarkDeduction > Decimal.Zero)
+              if (esslTimesheetData.esslLateMarkDeduction > 0)
                 currentCellRichText.AddNewLine().AddText(esslTimesheetData.esslLateMarkDeduction.ToString()).SetBold().SetFontColor(XLColor.Orange);
-              if (esslTimesheetData.esslEarlyGoiningDeduction > Decimal.Zero)
+              if (esslTimesheetData.esslEarlyGoiningDeduction > 0)
                 currentCellRichText.AddNewLine().AddText(esslTimesheetData.esslEarlyGoiningDeduction.ToString()).SetBold().SetFontColor(XLColor.Green);
-              if (esslTimesheetData.esslTotalHoursNotCompleted > Decimal.Zero)
+              if (esslTimesheetData.esslTotalHoursNotCompleted > 0)
                 currentCellRichText.AddNewLine().AddText(esslTimesheetData.esslTotalHoursNotCompleted.ToString()).SetBold().SetFontColor(XLColor.Blue);
             }
-            string str1;
+            string leaveText;
             if (leaveFound != null)
             {
-              str1 = (leaveFound.fromDayType == "Half" && leaveFound.fromDate.ToShortDateString() == currentDate.ToShortDateString() 
+              leaveText = (leaveFound.fromDayType == "Half" && leaveFound.fromDate.ToShortDateString() == currentDate.ToShortDateString() 
                 ? "H-" 
                 : leaveFound.toDayType == "Half" && leaveFound.toDate.ToShortDateString() == currentDate.ToShortDateString() 
                 ? "H-" : "") + leaveFound.leaveType;
             }
             else
-              str1 = "";
-            if (!string.IsNullOrEmpty(str1) && str1 != "TD")
-              currentCellRichText.AddNewLine().AddText(str1);
+              leaveText = "";
+            if (!string.IsNullOrEmpty(leaveText) && leaveText != "TD")
+              currentCellRichText.AddNewLine().AddText(leaveText);
             if (tranMeetings != null)
               currentCellRichText.AddNewLine().AddText(tranMeetings != null ? "MTL" : "");
 
-            if (currentCellRichText.Text == "00:00\r\n00:00\r\n00:00\r\n00:00".Replace("\r\n", Environment.NewLine) || esslTimesheetData.esslInOutMissing > Decimal.Zero)
+            if (currentCellRichText.Text == "00:00\r\n00:00\r\n00:00\r\n00:00".Replace("\r\n", Environment.NewLine) || esslTimesheetData.esslInOutMissing > 0)
             {
               currentCellRichText.ClearText();
-              if (esslTimesheetData.esslInOutMissing > Decimal.Zero)
+              if (esslTimesheetData.esslInOutMissing > 0)
                 currentCellRichText.AddText(esslTimesheetData.esslInOutMissing.ToString()).SetBold().SetFontColor(XLColor.MediumTurquoise);
               else
                 currentCellRichText.AddText("NO").AddNewLine().AddText("ATTD");
@@ -304,7 +298,7 @@ namespace Project.Data.DAL
 
     private IXLRange AddLegendRow(IXLWorksheet sheet, int rowIndex, string text)
     {
-      sheet.Cell(rowIndex, 3).SetValue<string>(text);
+      sheet.Cell(rowIndex, 3).SetValue(text);
       return sheet.Range(sheet.Cell(rowIndex, 3), sheet.Cell(rowIndex, 12)).Merge();
     }
 
@@ -330,15 +324,15 @@ namespace Project.Data.DAL
       decimal esslLateMarkDeduction,
       decimal esslTotalHoursNotCompleted)
     {
-      bool flag = false;
+      bool hideTimes = false;
       XLColor fontColor = XLColor.Black;
       if (isEsslDeductionApplicable && esslTotal == this.zeroTimesspan)
         fontColor = XLColor.Red;
       if ((isWeekDay || isHoliday) && esslToTime == this.zeroTimesspan)
-        flag = true;
+        hideTimes = true;
       if (leaveFound != null && esslToTime == this.zeroTimesspan)
-        flag = true;
-      if (flag)
+        hideTimes = true;
+      if (hideTimes)
         return;
       currentCellRichText.AddText(esslFromTime.ToString("hh\\:mm")).SetFontColor(fontColor).AddNewLine();
       currentCellRichText.AddText(esslToTime.ToString("hh\\:mm")).SetFontColor(fontColor).AddNewLine();
@@ -361,24 +355,24 @@ namespace Project.Data.DAL
     public string GenerateMusterReport()
     {
       XLWorkbook workBook = new XLWorkbook();
-      for (int index1 = 3; index1 >= 0; --index1)
+      for (int sheetNumber = 3; sheetNumber >= 0; --sheetNumber)
       {
-        IXLWorksheet xlWorksheet = workBook.Worksheets.Add("Sheet " + index1.ToString());
-        xlWorksheet.Cell(1, 1).SetValue<string>("Emlployee Name");
-        for (int index2 = 2; index2 < 30; ++index2)
-          xlWorksheet.Cell(1, index2).SetValue<int>(index2);
-        for (int index3 = 2; index3 < 30; ++index3)
+        IXLWorksheet xlWorksheet = workBook.Worksheets.Add("Sheet " + sheetNumber.ToString());
+        xlWorksheet.Cell(1, 1).SetValue("Emlployee Name");
+        for (int column = 2; column < 30; ++column)
+          xlWorksheet.Cell(1, column).SetValue(column);
+        for (int row = 2; row < 30; ++row)
         {
-          for (int index4 = 1; index4 < 30; ++index4)
+          for (int column = 1; column < 30; ++column)
           {
-            if (index4 == 1)
+            if (column == 1)
             {
-              xlWorksheet.Cell(index3, index4).SetValue<string>("ABC " + index4.ToString());
+              xlWorksheet.Cell(row, column).SetValue("ABC " + column.ToString());
             }
             else
             {
-              xlWorksheet.Cell(index3, index4).CreateRichText().AddText("12:33").SetFontColor(XLColor.Red).AddNewLine().AddText("20:48").SetFontColor(XLColor.Blue).SetBold().AddNewLine().AddText("08:15").SetFontColor(XLColor.Red).AddNewLine().AddText("00:00").SetFontColor(XLColor.Red).AddNewLine().AddText("0.25").SetFontColor(XLColor.Orange);
-              xlWorksheet.Cell(index3, index4).Style.Alignment.WrapText = true;
+              xlWorksheet.Cell(row, column).CreateRichText().AddText("12:33").SetFontColor(XLColor.Red).AddNewLine().AddText("20:48").SetFontColor(XLColor.Blue).SetBold().AddNewLine().AddText("08:15").SetFontColor(XLColor.Red).AddNewLine().AddText("00:00").SetFontColor(XLColor.Red).AddNewLine().AddText("0.25").SetFontColor(XLColor.Orange);
+              xlWorksheet.Cell(row, column).Style.Alignment.WrapText = true;
             }
           }
         }
