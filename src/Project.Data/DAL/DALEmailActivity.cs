@@ -455,19 +455,19 @@ namespace Project.Data.DAL
                                     continue;
                                 }
                             }
-                            if ((int)row.logDate.DayOfWeek != 0)
+                            if (row.logDate.DayOfWeek != DayOfWeek.Sunday)
                             {
                                 if (leave != null)
                                 {
-                                    if (leave.leaveTypeId == 7)
+                                    if (leave.leaveTypeId == (int)leaveType.TimesheetDeduction)
                                     {
                                         row.tsLeaveDeduction = leave.totalLeaveTakenDays.Value;
                                     }
                                     else
                                     {
-                                        if (leavelist.Where(x => x.leaveTypeId == 7 && x.userId == row.userId && row.logDate >= x.fromDate && row.logDate <= x.toDate).FirstOrDefault() != null)
+                                        if (leavelist.Where(x => x.leaveTypeId == (int)leaveType.TimesheetDeduction && x.userId == row.userId && row.logDate >= x.fromDate && row.logDate <= x.toDate).FirstOrDefault() != null)
                                         {
-                                            row.tsLeaveDeduction = leavelist.Where(x => x.leaveTypeId == 7 && x.userId == row.userId && row.logDate >= x.fromDate && row.logDate <= x.toDate).FirstOrDefault().totalLeaveTakenDays.Value;
+                                            row.tsLeaveDeduction = leavelist.Where(x => x.leaveTypeId == (int)leaveType.TimesheetDeduction && x.userId == row.userId && row.logDate >= x.fromDate && row.logDate <= x.toDate).FirstOrDefault().totalLeaveTakenDays.Value;
 
                                         }
                                         else

@@ -677,7 +677,7 @@ namespace Project.Data.DAL
         }
         private string timesheetData(TimeSpan tsTime, bool isWeekDay, bool isHoliday, tranLeaveApplication leaveFound)
         {
-            if (leaveFound != null && leaveFound.leaveTypeId != 7 && tsTime == zeroTimesspan)
+            if (leaveFound != null && leaveFound.leaveTypeId != (int)leaveType.TimesheetDeduction && tsTime == zeroTimesspan)
             {
                 return "";
             }

@@ -345,7 +345,7 @@ namespace Project.Data.DAL
       bool isHoliday,
       tranLeaveApplication leaveFound)
     {
-      if (leaveFound != null && leaveFound.leaveTypeId != 7 && tsTime == this.zeroTimesspan)
+      if (leaveFound != null && leaveFound.leaveTypeId != (int)leaveType.TimesheetDeduction && tsTime == this.zeroTimesspan)
         return "";
       return (!isWeekDay && !isHoliday) || ((isWeekDay || isHoliday) && tsTime > this.zeroTimesspan)
         ? tsTime.ToString("hh\\:mm")
