@@ -6,7 +6,7 @@ namespace Project.Models.Model
 	[DataContract]
 	public class ResponseErrorDetails
 	{
-		private string name;
+		private string responseText;
 		private string _setError;
 
 		[DataMember]
@@ -24,14 +24,14 @@ namespace Project.Models.Model
 		{
 			get
 			{
-				if(!string.IsNullOrEmpty(name))
-					return name.ToBase64();
+				if(!string.IsNullOrEmpty(responseText))
+					return responseText.ToBase64();
 				else
 					return null;
 			}
 			set
 			{
-				name = string.IsNullOrEmpty(value) ? value : value.ToBase64ToString();
+				responseText = string.IsNullOrEmpty(value) ? value : value.ToBase64ToString();
 			}
 		}
 
@@ -39,11 +39,11 @@ namespace Project.Models.Model
 		{
 			get
 			{
-				return name;
+				return responseText;
 			}
 			set
 			{
-				name = value;
+				responseText = value;
 			}
 		}
 
