@@ -24,7 +24,7 @@ namespace DorneDex.Tests
     public class ActivityTests
     {
         static readonly tokenDetails admin = new tokenDetails { userId = 1 };
-        static readonly string root = Root();
+        static readonly string root = Api.Root();
         static readonly DateTime today = DateTime.Today;
         // eSSL month: a 2025 month after the admin-team rules begin (1 Jan) and before the half hour of summer (26 May)
         static readonly DateTime first = new DateTime(2025, new Random().Next(1, 5), 1);
@@ -32,14 +32,6 @@ namespace DorneDex.Tests
         static readonly DateTime sat3 = first.AddDays(((int)DayOfWeek.Saturday - (int)first.DayOfWeek + 7) % 7 + 14);
         static readonly Lazy<Letters> letters = new Lazy<Letters>(() => new Letters());
         static readonly Lazy<Month> month = new Lazy<Month>(() => new Month());
-
-        static string Root()
-        {
-            string r = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(r, "src/DorneDex")))
-                r = Path.GetDirectoryName(r.TrimEnd('/'));
-            return r;
-        }
 
         static string D(DateTime d) { return d.ToString("yyyy-MM-dd"); }
 

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
@@ -42,6 +43,17 @@ namespace DorneDex.Tests
         public static string B64(string text)
         {
             return Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
+        }
+
+        /// <summary>
+        /// The checkout's root folder: the first folder above the tests' binaries that holds src/DorneDex
+        /// </summary>
+        public static string Root()
+        {
+            string r = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(r, "src/DorneDex")))
+                r = Path.GetDirectoryName(r.TrimEnd('/'));
+            return r;
         }
 
         public static string Unique(string prefix)

@@ -228,10 +228,7 @@ namespace DorneDex.Tests
                 JsonConvert.SerializeObject(new { fromDate = D(first), toDate = D(last), teamIds = m.a + "," + m.b, teamType = "" }));
             string url = (string)reply.Json["url"];
             Assert.EndsWith(".xlsx", url);
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(root, "src/DorneDex")))
-                root = Path.GetDirectoryName(root.TrimEnd('/'));
-            using (var book = new XLWorkbook(Path.Combine(root, "src/DorneDex") + url))
+            using (var book = new XLWorkbook(Path.Combine(Api.Root(), "src/DorneDex") + url))
             {
                 Assert.Equal(new[] { first.ToString("MMMM yyy"), first.AddMonths(1).ToString("MMMM yyy") }, book.Worksheets.Select(s => s.Name).ToArray());
                 IXLWorksheet sheet = book.Worksheet(1);
