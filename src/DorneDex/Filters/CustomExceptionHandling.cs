@@ -4,6 +4,7 @@ using System.Net.Http;
 using System.Web.Http;
 using System.Web.Http.ExceptionHandling;
 using System.Web.Http.Filters;
+using System.Web.Http.Results;
 
 namespace DorneDex.Filters
 {
@@ -31,7 +32,7 @@ namespace DorneDex.Filters
         {
             ResponseErrorDetails dt = new ResponseErrorDetails();
             dt.errorMsg = "unhandled error occocured";
-            context.Request.CreateResponse(HttpStatusCode.OK, dt);
+            context.Result = new ResponseMessageResult(context.Request.CreateResponse(HttpStatusCode.OK, dt));
             base.Handle(context);
         }
     }
