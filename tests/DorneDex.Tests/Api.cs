@@ -40,6 +40,12 @@ namespace DorneDex.Tests
         private static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromMinutes(5) };
         private static string adminToken;
 
+        static Api()
+        {
+            // requests at the same time go out at the same time, not two by two
+            System.Net.ServicePointManager.DefaultConnectionLimit = 20;
+        }
+
         public static string B64(string text)
         {
             return Convert.ToBase64String(Encoding.UTF8.GetBytes(text));

@@ -54,7 +54,7 @@ namespace DorneDex.Tests
                 Assert.Equal("Saved Successfully", Api.Post("api/masters/" + master + "/Save", body).displayMsg);
             }
 
-            static long Id(string master, string col, string value, string idCol = "id")
+            public static long Id(string master, string col, string value, string idCol = "id")
             {
                 return (long)Api.GetTracked("api/masters/" + master + "/get", JsonConvert.SerializeObject(new { orderBy = idCol, whereClause = " where " + col + "='" + value + "'" })).Json.Single()[idCol];
             }
@@ -87,11 +87,11 @@ namespace DorneDex.Tests
             /// <summary>
             /// invoice/Save of a manual document of two items, dated 15 March 2025, found by its client name through invoice/get
             /// </summary>
-            public JToken Invoice(string name, string type, string address = "5 Lane\nPune")
+            public JToken Invoice(string name, string type, string address = "5 Lane\nPune", long currency = 0, decimal tds = 0)
             {
                 Assert.Equal("Saved Successfully", Api.Post("api/transaction/invoice/Save", new { invoiceID = 0, invoiceDate = "2025-03-15", invoiceAmt = 125000,
-                    partnerID = partnerId, clientID = clientId, currencyID = currencyId, invoicePatternID = typeId, gstNo = "27AAAPL1234C1Z5",
-                    narration = "Advisory", tdsAmt = 0, invoiceFinalAmt = 125000, invoiceOutStandingAmt = 125000, teamIds = userId.ToString(),
+                    partnerID = partnerId, clientID = clientId, currencyID = currency > 0 ? currency : currencyId, invoicePatternID = typeId, gstNo = "27AAAPL1234C1Z5",
+                    narration = "Advisory", tdsAmt = tds, invoiceFinalAmt = 125000 - tds, invoiceOutStandingAmt = 125000, teamIds = userId.ToString(),
                     clientName = name, clientAddress = address, kindAttnName = "Mr Rao", documentType = type, recieptList = "[]",
                     installMentDetailsList = JsonConvert.SerializeObject(new[] { new { installMentAmt = 75000, installmentText = "Tax review" },
                         new { installMentAmt = 50000, installmentText = "Filing" } }) }).displayMsg);
@@ -244,6 +244,17 @@ namespace DorneDex.Tests
                 "|Kind Attn: Mr Rao|", "|GST NO :- 27AAAPL1234C1Z5|", "|Professional fees| Advisory|", "|2|Tax review|75,000|", "|3|Filing|50,000|",
                 "|Total|1,25,000|", "|Rupees One Hundred Twenty Five Thousand Only|Rs. 1,25,000/-|", "|Senior Partner|", " CA Partner " + d.code + ", Senior Partner|" })
                 Assert.Contains(part, text);
+
+            // asked for at the same time, each request gives the whole document
+            var asked = Enumerable.Range(0, 20).Select(i => System.Threading.Tasks.Task.Run(() => Api.GetTracked("api/transaction/invoice/downloadWord", (string)row["invoiceID"]))).ToArray();
+            Assert.All(asked, a => Assert.Equal(file, (string)a.Result.Json["fileName"]));
+            Assert.Contains("|INVOICE|", Text(Download(file)));
+
+            // a dollar invoice names its TDS in dollars
+            Api.Post("api/masters/currency/Save", new { names = "United States Dollar", code = "USD", symbol = "$" });
+            string usd = Api.Unique("trUsd");
+            text = Text(Download(FileOf("invoice/downloadWord", (string)d.Invoice(usd, "Invoice", currency: Masters.Id("currency", "code", "USD"), tds: 12500)["invoiceID"])));
+            Assert.Contains("(after deducting TDS @ 10% of $ 12,500/-)", text);
         }
 
         [Fact]

@@ -27,6 +27,9 @@ namespace DorneDex.Controllers
     [RoutePrefix("api/transaction")]
     public class TransactionController : CustomAPIController
     {
+        // one invoice document is written at a time: requests for the same invoice share its file names
+        private static readonly object invoiceFileLock = new object();
+
         #region Invoice save for the grid
         [HttpPost]
         [Route("invoice/Save")]
@@ -119,74 +122,77 @@ namespace DorneDex.Controllers
             {
                 codeGeneralFilePath = System.Web.HttpContext.Current.Server.MapPath("~/ActulFiles/GiftCityInvoice.xlsx");
             }
-            if (File.Exists(actualFile))
+            lock (invoiceFileLock)
             {
-                FileInfo file = new FileInfo(actualFile);
-                file.Delete();
-            }
-            if (File.Exists(toSaveFile))
-            {
-                FileInfo file = new FileInfo(toSaveFile);
-                file.Delete();
-            }
-            string invamountINWORDSCap = CultureInfo.CurrentCulture.TextInfo.ToTitleCase(ExtensionFunctions.NumberToWords(Convert.ToInt32(data.invoiceAmt)).ToLower());
-            string add = "";
-            if (!string.IsNullOrEmpty(data.clientAddress))
-                data.clientAddress.Split('\n').ToList().ForEach(line =>
+                if (File.Exists(actualFile))
                 {
-                    add += line + Environment.NewLine;
-                });
+                    FileInfo file = new FileInfo(actualFile);
+                    file.Delete();
+                }
+                if (File.Exists(toSaveFile))
+                {
+                    FileInfo file = new FileInfo(toSaveFile);
+                    file.Delete();
+                }
+                string invamountINWORDSCap = CultureInfo.CurrentCulture.TextInfo.ToTitleCase(ExtensionFunctions.NumberToWords(Convert.ToInt32(data.invoiceAmt)).ToLower());
+                string add = "";
+                if (!string.IsNullOrEmpty(data.clientAddress))
+                    data.clientAddress.Split('\n').ToList().ForEach(line =>
+                    {
+                        add += line + Environment.NewLine;
+                    });
 
 
-            File.Copy(codeGeneralFilePath, actualFile, true);
+                File.Copy(codeGeneralFilePath, actualFile, true);
 
-            string amountInWords = "Rupees";
-            string rsSign = "Rs.";
-            if (data.CurrencyCode == "SGD")
-            {
-                amountInWords = "Singapore Dollars";
-                rsSign = "S$";
+                string amountInWords = "Rupees";
+                string rsSign = "Rs.";
+                if (data.CurrencyCode == "SGD")
+                {
+                    amountInWords = "Singapore Dollars";
+                    rsSign = "S$";
+                }
+
+                if (data.CurrencyCode == "USD")
+                {
+                    amountInWords = "United States Dollars";
+                    rsSign = "$";
+                }
+                Dictionary<string, string> dict = new Dictionary<string, string>()
+                {
+                    {"invNo",data.invoiceTextNo },
+                    { "DOCTYPE",data.documentType.ToUpper()},
+                    {"invDate",dt },
+                    {"invoiceCLientName",data.clientName },
+                    { "invoiceDescription",data.narration },
+                    {"invoiceAmount",String.Format(indianCurrency, "{0:#,#}", data.invoiceAmt) },
+                    {"invamountINWORDS",amountInWords+" "+invamountINWORDSCap+"Only" },
+                    {"afterTDSDedutAmt",rsSign+" "+String.Format(indianCurrency, "{0:#,#}", data.invoiceFinalAmt)+"/-" },
+                    {"cparterser",data.displayDesignation },
+                    {"tdsAmount",data.tdsAmt>0? "(after deducting TDS @ 10% of "+rsSign+" "+String.Format(indianCurrency, "{0:#,#}", data.tdsAmt)+"/-)":"" },
+                    { "currencyD",data.CurrencyCode},
+                    { "kindAttnName",data.kindAttnName},
+                    { "GSTNO",string.IsNullOrEmpty(data.gstNo)?"":"GST NO :- "+data.gstNo }
+
+                };
+
+                Dictionary<string, string> dict2 = new Dictionary<string, string>()
+                {
+                    { "invoiceClientAddress",add },
+                    { "parnerWithDes", data.displayDesignationPrefix+ data.partnerName +", "+ data.displayDesignation}
+                };
+                if (data.documentType == "Gift City Invoice")
+                {
+                    saveGiftCityInvoice(codeGeneralFilePath, actualFile, data.invoiceInstallmentsList, dict, dict2);
+                }
+                else
+                {
+                    saveWord(codeGeneralFilePath, actualFile, data.invoiceInstallmentsList, dict, dict2);
+                }
+
+                FileInfo sourceFile = new FileInfo(actualFile);
+                sourceFile.MoveTo(toSaveFile);
             }
-
-            if (data.CurrencyCode == "USD")
-            {
-                amountInWords = "United States Dollars";
-                rsSign = "$";
-            }
-            Dictionary<string, string> dict = new Dictionary<string, string>()
-            {
-                {"invNo",data.invoiceTextNo },
-                { "DOCTYPE",data.documentType.ToUpper()},
-                {"invDate",dt },
-                {"invoiceCLientName",data.clientName },
-                { "invoiceDescription",data.narration },
-                {"invoiceAmount",String.Format(indianCurrency, "{0:#,#}", data.invoiceAmt) },
-                {"invamountINWORDS",amountInWords+" "+invamountINWORDSCap+"Only" },
-                {"afterTDSDedutAmt",rsSign+" "+String.Format(indianCurrency, "{0:#,#}", data.invoiceFinalAmt)+"/-" },
-                {"cparterser",data.displayDesignation },
-                {"tdsAmount",data.tdsAmt>0? "(after deducting TDS @ 10% of Rs. "+String.Format(indianCurrency, "{0:#,#}", data.tdsAmt)+"/-)":"" },
-                { "currencyD",data.CurrencyCode},
-                { "kindAttnName",data.kindAttnName},
-                { "GSTNO",string.IsNullOrEmpty(data.gstNo)?"":"GST NO :- "+data.gstNo }
-
-            };
-
-            Dictionary<string, string> dict2 = new Dictionary<string, string>()
-            {
-                { "invoiceClientAddress",add },
-                { "parnerWithDes", data.displayDesignationPrefix+ data.partnerName +", "+ data.displayDesignation}
-            };
-            if (data.documentType == "Gift City Invoice")
-            {
-                saveGiftCityInvoice(codeGeneralFilePath, actualFile, data.invoiceInstallmentsList, dict, dict2);
-            }
-            else
-            {
-                saveWord(codeGeneralFilePath, actualFile, data.invoiceInstallmentsList, dict, dict2);
-            }
-
-            FileInfo sourceFile = new FileInfo(actualFile);
-            sourceFile.MoveTo(toSaveFile);
             response.responseContent = JsonConvert.SerializeObject(new { fileName = forWordDowImport });
             response.statusCode = 200;
             return this.Request.CreateResponse(System.Net.HttpStatusCode.OK, response);
@@ -399,7 +405,7 @@ namespace DorneDex.Controllers
         [NonAction]
         protected void saveGiftCityInvoice(string targetFile, string saveFileName, List<TranInvoiceInstallments> installmentList, IDictionary<string, string> dict, IDictionary<string, string> otherDict)
         {
-            XLWorkbook workbook = new XLWorkbook(targetFile);
+            using XLWorkbook workbook = new XLWorkbook(targetFile);
             IXLWorksheet worksheet = workbook.Worksheet(1);
             workbook.CalculationOnSave = true;
             worksheet.Cell("G6").SetValue("");
@@ -463,7 +469,7 @@ namespace DorneDex.Controllers
             run.AppendChild(new Break());
             run.AppendChild(new Text(firstCellValue));
             run.AppendChild(new Break());
-            firstCell.Append(new TableProperties(firstCellProperties));
+            firstCell.PrependChild(firstCellProperties);
             tableRow.Append(firstCell);
             TableCell secondTableCell = new TableCell();
             if (!string.IsNullOrEmpty(secondCell))
@@ -478,7 +484,7 @@ namespace DorneDex.Controllers
                 run.AppendChild(new Break());
             }
             TableCellProperties secondCellProperties = new TableCellProperties(new TableCellBorders(new TopBorder() { Val = BorderValues.Nil }, new BottomBorder() { Val = BorderValues.Nil }));
-            secondTableCell.Append(new TableProperties(secondCellProperties));
+            secondTableCell.PrependChild(secondCellProperties);
             tableRow.Append(secondTableCell);
             return tableRow;
         }
@@ -486,7 +492,14 @@ namespace DorneDex.Controllers
         [NonAction]
         public void convertToPDF(string sourcePath)
         {
-            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("soffice", "-env:UserInstallation=file://" + System.IO.Path.Combine(System.IO.Path.GetTempPath(), "DorneDexSoffice") + " --headless --convert-to pdf --outdir \"" + System.IO.Path.GetDirectoryName(sourcePath) + "\" \"" + sourcePath + "\"") { UseShellExecute = false }).WaitForExit();
+            using (System.Diagnostics.Process process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("soffice", "-env:UserInstallation=file://" + System.IO.Path.Combine(System.IO.Path.GetTempPath(), "DorneDexSoffice") + " --headless --convert-to pdf --outdir \"" + System.IO.Path.GetDirectoryName(sourcePath) + "\" \"" + sourcePath + "\"") { UseShellExecute = false }))
+            {
+                if (!process.WaitForExit(120000))
+                {
+                    process.Kill();
+                    throw new TimeoutException("The PDF conversion did not end within two minutes");
+                }
+            }
         }
 
         #region Already Used code
