@@ -38,7 +38,7 @@ namespace Project.Data.DAL
                 List<MSTInvoiceType> lstErrors = DataReaderMapToList<MSTInvoiceType>(dr);
                 dr.Close();
                 responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParam, responseErrorDetails);
-                responseErrorDetails.displayMsg = lstErrors.Count > 0 && lstErrors.FirstOrDefault().id > 0 ? _saveSuccess : _saveSuccess;
+                responseErrorDetails.displayMsg = lstErrors.Count > 0 && lstErrors.FirstOrDefault().id > 0 ? _saveSuccess : responseErrorDetails.displayMsg;
                 responseErrorDetails.responseContent = JsonConvert.SerializeObject(new { EmailSend = false });
 
                 string dateVal = Convert.ToDateTime(tsJson.FirstOrDefault().logDate).Month.ToString();
@@ -76,7 +76,7 @@ namespace Project.Data.DAL
                 List<tranEsslTimesheetData> data = DataReaderMapToList<tranEsslTimesheetData>(dr);
                 dr.Close();
                 responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParam, responseErrorDetails);
-                responseErrorDetails.displayMsg = data.Count > 0 && data.FirstOrDefault().esslId > 0 ? _saveSuccess : _saveSuccess;
+                responseErrorDetails.displayMsg = data.Count > 0 && data.FirstOrDefault().esslId > 0 ? _saveSuccess : responseErrorDetails.displayMsg;
                 responseErrorDetails.responseContent = JsonConvert.SerializeObject(new { EmailSend = false });
             }
             catch (Exception ex)

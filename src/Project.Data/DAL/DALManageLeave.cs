@@ -43,7 +43,7 @@ namespace Project.Data.DAL
                 List<MSTInvoiceType> resultList = DataReaderMapToList<MSTInvoiceType>(result);
                 result.Close();
                 responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
-                responseErrorDetails.displayMsg = resultList.Count > 0 && resultList.FirstOrDefault().id > 0 ? _saveSuccess : _saveSuccess;
+                responseErrorDetails.displayMsg = resultList.Count > 0 && resultList.FirstOrDefault().id > 0 ? _saveSuccess : responseErrorDetails.displayMsg;
                 responseErrorDetails.responseContent = JsonConvert.SerializeObject(new { error = false });
             }
             catch (Exception ex)
@@ -205,7 +205,7 @@ namespace Project.Data.DAL
                 responseErrorDetails = new DALCommon().SetOutPutVariables(param, responseErrorDetails);
                 if (responseErrorDetails.statusCode == 200)
                 {
-                    responseErrorDetails.displayMsg = resultList.Count > 0 && resultList.FirstOrDefault().id > 0 ? _saveSuccess : _saveSuccess;
+                    responseErrorDetails.displayMsg = resultList.Count > 0 && resultList.FirstOrDefault().id > 0 ? _saveSuccess : responseErrorDetails.displayMsg;
                 }
                 responseErrorDetails.responseContent = JsonConvert.SerializeObject(new { error = false });
             }

@@ -44,7 +44,7 @@ namespace Project.Data.DAL
                 rdr.Close();
                 responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParameters,responseErrorDetails);
             
-                responseErrorDetails.displayMsg = Logdetails.Count > 0 && Logdetails.FirstOrDefault().id > 0 ? _saveSuccess :_saveSuccess;
+                responseErrorDetails.displayMsg = Logdetails.Count > 0 && Logdetails.FirstOrDefault().id > 0 ? _saveSuccess : responseErrorDetails.displayMsg;
                 responseErrorDetails.responseContent = Newtonsoft.Json.JsonConvert.SerializeObject(new { status = false });
             }
             catch (Exception ex)
@@ -91,7 +91,7 @@ namespace Project.Data.DAL
                 List<MSTInvoiceType> Logdetails = DataReaderMapToList<MSTInvoiceType>(rdr);
                 rdr.Close();
                 responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParameters, responseErrorDetails);
-                responseErrorDetails.displayMsg = Logdetails.Count > 0 && Logdetails.FirstOrDefault().id > 0 ? _saveSuccess : _saveSuccess;
+                responseErrorDetails.displayMsg = Logdetails.Count > 0 && Logdetails.FirstOrDefault().id > 0 ? _saveSuccess : responseErrorDetails.displayMsg;
                 responseErrorDetails.responseContent = Newtonsoft.Json.JsonConvert.SerializeObject(new { status = false });
             }
             catch (Exception ex)
@@ -154,7 +154,7 @@ namespace Project.Data.DAL
                 List<MSTInvoiceType> Logdetails = DataReaderMapToList<MSTInvoiceType>(rdr);
                 rdr.Close();
                 responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParameters, responseErrorDetails);
-                responseErrorDetails.displayMsg = Logdetails.Count > 0 && Logdetails.FirstOrDefault().id > 0 ? _saveSuccess : _saveSuccess;
+                responseErrorDetails.displayMsg = Logdetails.Count > 0 && Logdetails.FirstOrDefault().id > 0 ? _saveSuccess : responseErrorDetails.displayMsg;
                 responseErrorDetails.responseContent = Newtonsoft.Json.JsonConvert.SerializeObject(new { status = false });
             }
             catch (Exception ex)
@@ -204,7 +204,7 @@ namespace Project.Data.DAL
                 List<MSTLeaveType> Logdetails = DataReaderMapToList<MSTLeaveType>(rdr);
                 rdr.Close();
                 responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParameters, responseErrorDetails);
-                responseErrorDetails.displayMsg = Logdetails.Count > 0 && Logdetails.FirstOrDefault().id > 0 ? _saveSuccess : _saveSuccess;
+                responseErrorDetails.displayMsg = Logdetails.Count > 0 && Logdetails.FirstOrDefault().id > 0 ? _saveSuccess : responseErrorDetails.displayMsg;
                 responseErrorDetails.responseContent = Newtonsoft.Json.JsonConvert.SerializeObject(new { status = false });
             }
             catch (Exception ex)
@@ -248,7 +248,7 @@ namespace Project.Data.DAL
                 responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParameters, responseErrorDetails);
                 if (string.IsNullOrEmpty(responseErrorDetails.displayMsg))
                 {
-                    responseErrorDetails.displayMsg = Logdetails.Count > 0 && Logdetails.FirstOrDefault().id > 0 ? _saveSuccess : _saveSuccess;
+                    responseErrorDetails.displayMsg = Logdetails.Count > 0 && Logdetails.FirstOrDefault().id > 0 ? _saveSuccess : responseErrorDetails.displayMsg;
                 }
                 responseErrorDetails.responseContent = Newtonsoft.Json.JsonConvert.SerializeObject(new { status = false });
             }
@@ -279,7 +279,7 @@ namespace Project.Data.DAL
                 List<MSTInvoiceType> Logdetails = DataReaderMapToList<MSTInvoiceType>(rdr);
                 rdr.Close();
                 responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParameters, responseErrorDetails);
-                responseErrorDetails.displayMsg = Logdetails.Count > 0 && Logdetails.FirstOrDefault().id > 0 ? _saveSuccess : _saveSuccess;
+                responseErrorDetails.displayMsg = Logdetails.Count > 0 && Logdetails.FirstOrDefault().id > 0 ? _saveSuccess : responseErrorDetails.displayMsg;
                 responseErrorDetails.responseContent = Newtonsoft.Json.JsonConvert.SerializeObject(new { status = false });
             }
             catch (Exception ex)
@@ -323,7 +323,7 @@ namespace Project.Data.DAL
                 List<MSTInvoiceType> Logdetails = DataReaderMapToList<MSTInvoiceType>(rdr);
                 rdr.Close();
                 responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParameters, responseErrorDetails);
-                responseErrorDetails.displayMsg = Logdetails.Count > 0 && Logdetails.FirstOrDefault().id > 0 ? _saveSuccess : _saveSuccess;
+                responseErrorDetails.displayMsg = Logdetails.Count > 0 && Logdetails.FirstOrDefault().id > 0 ? _saveSuccess : responseErrorDetails.displayMsg;
                 responseErrorDetails.responseContent = Newtonsoft.Json.JsonConvert.SerializeObject(new { status = false });
             }
             catch (Exception ex)
@@ -370,7 +370,7 @@ namespace Project.Data.DAL
                 List<MSTInvoiceType> Logdetails = DataReaderMapToList<MSTInvoiceType>(rdr);
                 rdr.Close();
                 responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParameters, responseErrorDetails);
-                responseErrorDetails.displayMsg = Logdetails.Count > 0 && Logdetails.FirstOrDefault().id > 0 ? _saveSuccess : _saveSuccess;
+                responseErrorDetails.displayMsg = Logdetails.Count > 0 && Logdetails.FirstOrDefault().id > 0 ? _saveSuccess : responseErrorDetails.displayMsg;
                 responseErrorDetails.responseContent = Newtonsoft.Json.JsonConvert.SerializeObject(new { status = false });
             }
             catch (Exception ex)
@@ -416,7 +416,7 @@ namespace Project.Data.DAL
                 List<MSTInvoiceType> Logdetails = DataReaderMapToList<MSTInvoiceType>(rdr);
                 rdr.Close();
                 responseErrorDetails = new DALCommon().SetOutPutVariables(sqlParameters, responseErrorDetails);
-                responseErrorDetails.displayMsg = Logdetails.Count > 0 && Logdetails.FirstOrDefault().id > 0 ? _saveSuccess : _saveSuccess;
+                responseErrorDetails.displayMsg = Logdetails.Count > 0 && Logdetails.FirstOrDefault().id > 0 ? _saveSuccess : responseErrorDetails.displayMsg;
                 responseErrorDetails.responseContent = Newtonsoft.Json.JsonConvert.SerializeObject(new { status = false });
             }
             catch (Exception ex)
