@@ -63,6 +63,11 @@ namespace DorneDex.Tests
             Assert.Equal(200, Api.GetTracked("api/account/changepass", "pw1,pw2", token).statusCode);
             Assert.NotNull(Api.Login(user, "pw2"));
             Assert.Null(Api.Login(user, "pw1"));
+
+            // a new password may hold a comma
+            Assert.Equal(200, Api.GetTracked("api/account/changepass", "pw2,pw,3", token).statusCode);
+            Assert.NotNull(Api.Login(user, "pw,3"));
+            Assert.Null(Api.Login(user, "pw"));
         }
 
         [Fact]

@@ -34,8 +34,8 @@ namespace Project.Data.DAL
                 SqlParameter[] sqlParam =
                     {
                        new SqlParameter("@username",trackingId.Split(',')[0]),
-                       new SqlParameter("@password",trackingId.Split(',')[1]),
-                       new SqlParameter("@ipAddress",trackingId.Split(',')[2]),
+                       new SqlParameter("@password",trackingId.Substring(trackingId.IndexOf(',') + 1, trackingId.LastIndexOf(',') - trackingId.IndexOf(',') - 1)),
+                       new SqlParameter("@ipAddress",trackingId.Split(',').Last()),
                        new SqlParameter("@statusCode",responseErrorDetails.statusCode){Direction=ParameterDirection.Output,Size=50},
                        new SqlParameter("@errorMsg",responseErrorDetails._errorMsg){Direction=ParameterDirection.Output,Size=int.MaxValue},
                        new SqlParameter("@displayMsg",responseErrorDetails.displayMsg){Direction=ParameterDirection.Output,Size=int.MaxValue}
@@ -56,7 +56,7 @@ namespace Project.Data.DAL
                 if (loginUserDetails.userId > 0)
                 {
                     //update IPaddress
-                    loginUserDetails.ipAddress = trackingId.Split(',')[2];
+                    loginUserDetails.ipAddress = trackingId.Split(',').Last();
 
                     string loginissuanceJsonstring = JsonConvert.SerializeObject(loginUserDetails);
                     responseErrorDetails.responseContent = JsonConvert.SerializeObject(new
@@ -85,7 +85,7 @@ namespace Project.Data.DAL
                 SqlParameter[] sqlParam =
                     {
                        new SqlParameter("@oldpass",trackingId.Split(',')[0]),
-                       new SqlParameter("@passwords",trackingId.Split(',')[1]),
+                       new SqlParameter("@passwords",trackingId.Split(new[] { ',' }, 2)[1]),
                        new SqlParameter("@createdBy",_tokenData.userId),
                        new SqlParameter("@statusCode",responseErrorDetails.statusCode){Direction=ParameterDirection.Output,Size=50},
                        new SqlParameter("@errorMsg",responseErrorDetails._errorMsg){Direction=ParameterDirection.Output,Size=int.MaxValue},
