@@ -162,6 +162,10 @@ namespace DorneDex.Tests
             Assert.Contains("Password&nbsp;&nbsp;: pw1 ", mail);
             string log = File.ReadAllText(Path.Combine(root, "src/DorneDex/Logs/Log_" + DateTime.Now.ToString("yyyy_MM_dd") + ".txt"));
             Assert.Contains("Username&nbsp;: " + name + " <br>Password&nbsp;&nbsp;: ******** <br>", log);
+
+            // invitations asked at the same time each log their mails and answer
+            var asked = Enumerable.Range(0, 20).Select(i => System.Threading.Tasks.Task.Run(() => Api.GetTracked("api/account/sendInvitation", "999999999"))).ToArray();
+            Assert.All(asked, a => Assert.Equal(200, a.Result.statusCode));
         }
 
         [Fact]
@@ -178,6 +182,9 @@ namespace DorneDex.Tests
                 Assert.Equal(new[] { l.unpaid, "Unpaid" }, new[] { row.Cell(16).GetString(), row.Cell(19).GetString() });
                 Assert.Equal("1 Installment", book.Worksheet(1).Cell(1, 15).GetString());
             }
+            // a range without letters gives a report of the headers alone
+            DateTime none = new DateTime(1990, 1, 1);
+            Assert.True(File.Exists(app + new DALTransactions(admin).LOEInputFormatReportHTMLTOEXCEL(new ExportInput { fromDate = none, toDate = none })));
             HttpContext.Current = null;
         }
 

@@ -88,7 +88,8 @@ namespace Project.Data.DAL
             }
             catch (Exception ex)
             {
-
+                MessageWriteToFile message = new MessageWriteToFile(ex);
+                message.WriteToFile(string.Empty);
             }
             return returnList.ToList();
         }
@@ -105,7 +106,8 @@ namespace Project.Data.DAL
             }
             catch (Exception ex)
             {
-
+                MessageWriteToFile message = new MessageWriteToFile(ex);
+                message.WriteToFile(string.Empty);
             }
         }
 
@@ -202,8 +204,8 @@ namespace Project.Data.DAL
         {
             try
             {
-                MailMessage mail = new MailMessage();
-                SmtpClient SmtpServer = new SmtpClient(emailAccount.host);
+                using MailMessage mail = new MailMessage();
+                using SmtpClient SmtpServer = new SmtpClient(emailAccount.host);
                 SmtpServer.Port = Convert.ToInt32(emailAccount.sendingPort);
                 SmtpServer.Credentials = new NetworkCredential(emailAccount.emailId, emailAccount.passwords);
                 SmtpServer.EnableSsl = emailAccount.eableSSL;
@@ -242,6 +244,8 @@ namespace Project.Data.DAL
             }
             catch (Exception ex)
             {
+                MessageWriteToFile message = new MessageWriteToFile(ex);
+                message.WriteToFile(string.Empty);
             }
             return false;
         }
@@ -310,7 +314,8 @@ namespace Project.Data.DAL
             }
             catch (Exception ex)
             {
-
+                MessageWriteToFile message = new MessageWriteToFile(ex);
+                message.WriteToFile(string.Empty);
             }
             return 0;
         }
@@ -713,7 +718,8 @@ namespace Project.Data.DAL
             }
             catch (Exception ex)
             {
-
+                MessageWriteToFile message = new MessageWriteToFile(ex);
+                message.WriteToFile(string.Empty);
             }
         }
 

@@ -72,13 +72,20 @@ namespace Project.Data.DAL
       string physical_path = HostingEnvironment.MapPath("~" + new_file_path);
       DateTime reportMonth = fromDate;
       DateTime end = new DateTime(toDate.Year, toDate.Month, DateTime.DaysInMonth(toDate.Year, toDate.Month));
-      do
+      try
       {
-        this.GenerateMusterReport(ref xlWorkbook, fromDate, toDate, reportMonth.Month, reportMonth.Year, userIdsList, teamTypeList);
-        reportMonth = reportMonth.AddMonths(1);
+        do
+        {
+          this.GenerateMusterReport(ref xlWorkbook, fromDate, toDate, reportMonth.Month, reportMonth.Year, userIdsList, teamTypeList);
+          reportMonth = reportMonth.AddMonths(1);
+        }
+        while (reportMonth <= end);
+        xlWorkbook.SaveAs(physical_path);
       }
-      while (reportMonth <= end);
-      xlWorkbook.SaveAs(physical_path);
+      finally
+      {
+        xlWorkbook.Dispose();
+      }
       return new_file_path;
     }
 

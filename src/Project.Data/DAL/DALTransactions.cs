@@ -215,7 +215,8 @@ namespace Project.Data.DAL
                 SqlHelper.ExecuteNonQuery(GetConectionString(), CommandType.StoredProcedure, "usp_saveELDocuments", param);
             }
             catch (Exception)
-            { 
+            {
+                throw;
             }
         }
 
@@ -681,7 +682,7 @@ namespace Project.Data.DAL
         {
             LORReportALLLIST allReports = getELLOEInputReport(exportInput);
 
-            int withInstallments = allReports.elList.Max(x => x.noOfInstallments);
+            int withInstallments = allReports.elList.Select(x => x.noOfInstallments).DefaultIfEmpty(0).Max();
 
             StringBuilder sb = new StringBuilder();
             string htmlHeaderContent = "<th style='background-color:bckCol;width:110px;'>Invoice Amount</th><th style='background-color:bckCol;width:110px;'>Invoice No</th><th style='background-color:bckCol;width:80px;'>Invoice Date</th><th style='background-color:bckCol;width:100px;'>Amount</th><th style='background-color:bckCol;width:60px;'>Status</th><th style='background-color:bckCol;width:80px;'>Paid Date</th>";

@@ -7,6 +7,8 @@ namespace Project.Models.Functions
     public class MessageWriteToFile
     {
         private readonly string message;
+        // requests that log at the same time append to the same daily file one after another
+        private static readonly object fileLock = new object();
 
         public MessageWriteToFile(Exception ex)
         {
@@ -29,7 +31,8 @@ namespace Project.Models.Functions
                 path = Path.Combine(root, "Logs", "Log_" + DateTime.Now.ToString("yyyy_MM_dd") + ".txt");
             }
             Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.AppendAllText(path, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + message + Environment.NewLine);
+            lock (fileLock)
+                File.AppendAllText(path, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + message + Environment.NewLine);
         }
     }
 }

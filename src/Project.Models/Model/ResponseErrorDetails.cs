@@ -72,7 +72,7 @@ namespace Project.Models.Model
 				actualError = AppSettingsGet.ProductionMode ? "Internal Server Error" : actualError;
 			}
 
-			return new ResponseErrorDetails() { statusCode = 550, displayMsg = "Something Went Wrong", _errorMsg = actualError };
+			return new ResponseErrorDetails() { statusCode = 550, displayMsg = "Something Went Wrong", _errorMsg = actualError, errorMsg = actualError };
 		}
 	}
 }
