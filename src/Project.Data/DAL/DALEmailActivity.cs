@@ -695,8 +695,8 @@ namespace Project.Data.DAL
                         strRows.Append("</tr>");
                     }
                     htmlTable = htmlTable.Replace("@@row", strRows.ToString());
-                    MailMessage mail = new MailMessage();
-                    SmtpClient SmtpServer = new SmtpClient(emailAccounts.host);
+                    using MailMessage mail = new MailMessage();
+                    using SmtpClient SmtpServer = new SmtpClient(emailAccounts.host);
                     SmtpServer.Port = Convert.ToInt32(emailAccounts.sendingPort);
                     SmtpServer.Credentials = new NetworkCredential(emailAccounts.emailId, emailAccounts.passwords);
                     SmtpServer.EnableSsl = emailAccounts.eableSSL;
@@ -744,8 +744,8 @@ namespace Project.Data.DAL
                 {
                     try
                     {
-                        MailMessage mail = new MailMessage();
-                        SmtpClient SmtpServer = new SmtpClient(System.Configuration.ConfigurationManager.AppSettings["SmtpHost"]);
+                        using MailMessage mail = new MailMessage();
+                        using SmtpClient SmtpServer = new SmtpClient(System.Configuration.ConfigurationManager.AppSettings["SmtpHost"]);
 
                         mail.From = new MailAddress(System.Configuration.ConfigurationManager.AppSettings["SmtpSender"]);
                         mail.To.Add(row.emailId);

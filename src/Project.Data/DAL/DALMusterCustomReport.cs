@@ -361,7 +361,7 @@ namespace Project.Data.DAL
 
     public string GenerateMusterReport()
     {
-      XLWorkbook workBook = new XLWorkbook();
+      using XLWorkbook workBook = new XLWorkbook();
       for (int sheetNumber = 3; sheetNumber >= 0; --sheetNumber)
       {
         IXLWorksheet xlWorksheet = workBook.Worksheets.Add("Sheet " + sheetNumber.ToString());

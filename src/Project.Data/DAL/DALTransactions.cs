@@ -396,7 +396,7 @@ namespace Project.Data.DAL
                 string altChunkId = "chunkid";
 
                 // Open Word doc and add AltChunk part
-                WordprocessingDocument doc = WordprocessingDocument.Open(targetFile, true);
+                using WordprocessingDocument doc = WordprocessingDocument.Open(targetFile, true);
                 MainDocumentPart mainPart = doc.MainDocumentPart;
                 Body body = mainPart.Document.Body;
                 MemoryStream msChunk = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(text.ToString()));
